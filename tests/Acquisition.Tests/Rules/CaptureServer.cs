@@ -1,0 +1,50 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Acquisition.Tests.Rules
+{
+    /// <summary>
+    /// Answers every request with one JSON body and keeps the raw address the client asked for.
+    /// </summary>
+    public sealed class CaptureServer : IDisposable
+    {
+        readonly HttpListener _listener = new HttpListener();
+        public string BaseUrl { get; }
+        public string LastUrl { get; private set; }
+        public string Body { get; set; } = "{}";
+
+        public CaptureServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = "http://127.0.0.1:" + port + "/";
+            _listener.Prefixes.Add(BaseUrl);
+            _listener.Start();
+            Task.Run(Serve);
+        }
+
+        async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await _listener.GetContextAsync(); } catch { return; }
+                LastUrl = WebUtility.UrlDecode(context.Request.RawUrl);
+                var bytes = Encoding.UTF8.GetBytes(Body);
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+    }
+}
