@@ -6,7 +6,6 @@ using Acquisition.Modules.Documents;
 using Ixriren.Api.CashManager.Documents.Models;
 using Acr.UserDialogs;
 using Acquisition.Modules.Common;
-using Acquisition.Interfaces;
 
 namespace Acquisition.Views
 {

@@ -2,11 +2,9 @@ using System;
 using Acquisition.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Acquisition.Models;
 using System.Linq;
 using Ixriren.Api.CashManager.MultiDossier.Models;
 using Acquisition.Modules.Common;
-using Acquisition.Interfaces;
 using Acquisition.Effects;
 
 namespace Acquisition.Views

@@ -47,7 +47,7 @@ namespace Acquisition.Views
             WebViewIxrirenPassport.Source = mUrl;
             WebViewIxrirenPassport.Navigated += WebViewOnNavigated;
 
-            CompanyLoading.Text = Resources.Resources.MDLoading;
+            CompanyLoading.Text = Acquisition.Resources.Resources.MDLoading;
             CompanyLoadingName.Text = Settings.Dossier;
         }
 
@@ -134,7 +134,7 @@ namespace Acquisition.Views
             else
             {
                 if (e.Url.Contains("username="))
-                    UserDialogs.Instance.ShowLoading(Resources.Resources.InitialEmail, MaskType.Black);
+                    UserDialogs.Instance.ShowLoading(Acquisition.Resources.Resources.InitialEmail, MaskType.Black);
 
                 WebViewIxrirenPassport.IsVisible = true;
             }

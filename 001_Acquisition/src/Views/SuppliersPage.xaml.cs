@@ -1,6 +1,4 @@
 using Acquisition.ViewModels;
-using Acquisition.ViewModels.Bank;
-using Ixriren.Api.CashManager.Bank;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

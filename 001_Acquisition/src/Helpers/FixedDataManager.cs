@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+
+namespace Acquisition.Helpers
+{
+    /// <summary>
+    /// Fixed lists the account and document pages pick from, keyed by ISO code.
+    /// </summary>
+    public static class FixedDataManager
+    {
+        /// <summary>
+        /// ISO 3166 country code to country name.
+        /// </summary>
+        public static readonly Dictionary<string, string> Countries = new Dictionary<string, string>
+        {
+            { "AD", "Andorra" },
+            { "AE", "United Arab Emirates" },
+            { "AR", "Argentina" },
+            { "AT", "Austria" },
+            { "AU", "Australia" },
+            { "BE", "Belgium" },
+            { "BG", "Bulgaria" },
+            { "BR", "Brazil" },
+            { "CA", "Canada" },
+            { "CH", "Switzerland" },
+            { "CI", "Côte d'Ivoire" },
+            { "CL", "Chile" },
+            { "CM", "Cameroon" },
+            { "CN", "China" },
+            { "CY", "Cyprus" },
+            { "CZ", "Czechia" },
+            { "DE", "Germany" },
+            { "DK", "Denmark" },
+            { "DZ", "Algeria" },
+            { "EE", "Estonia" },
+            { "EG", "Egypt" },
+            { "ES", "Spain" },
+            { "FI", "Finland" },
+            { "FR", "France" },
+            { "GB", "United Kingdom" },
+            { "GF", "French Guiana" },
+            { "GP", "Guadeloupe" },
+            { "GR", "Greece" },
+            { "HR", "Croatia" },
+            { "HU", "Hungary" },
+            { "IE", "Ireland" },
+            { "IL", "Israel" },
+            { "IN", "India" },
+            { "IS", "Iceland" },
+            { "IT", "Italy" },
+            { "JP", "Japan" },
+            { "KR", "South Korea" },
+            { "LB", "Lebanon" },
+            { "LI", "Liechtenstein" },
+            { "LT", "Lithuania" },
+            { "LU", "Luxembourg" },
+            { "LV", "Latvia" },
+            { "MA", "Morocco" },
+            { "MC", "Monaco" },
+            { "MG", "Madagascar" },
+            { "MQ", "Martinique" },
+            { "MT", "Malta" },
+            { "MU", "Mauritius" },
+            { "MX", "Mexico" },
+            { "NC", "New Caledonia" },
+            { "NL", "Netherlands" },
+            { "NO", "Norway" },
+            { "NZ", "New Zealand" },
+            { "PF", "French Polynesia" },
+            { "PL", "Poland" },
+            { "PT", "Portugal" },
+            { "RE", "Réunion" },
+            { "RO", "Romania" },
+            { "RS", "Serbia" },
+            { "RU", "Russia" },
+            { "SA", "Saudi Arabia" },
+            { "SE", "Sweden" },
+            { "SG", "Singapore" },
+            { "SI", "Slovenia" },
+            { "SK", "Slovakia" },
+            { "SN", "Senegal" },
+            { "TN", "Tunisia" },
+            { "TR", "Turkey" },
+            { "UA", "Ukraine" },
+            { "US", "United States" },
+            { "YT", "Mayotte" },
+            { "ZA", "South Africa" },
+        };
+
+        /// <summary>
+        /// ISO 4217 currency code to currency name.
+        /// </summary>
+        public static readonly Dictionary<string, string> Currencies = new Dictionary<string, string>
+        {
+            { "AUD", "Australian dollar" },
+            { "BGN", "Bulgarian lev" },
+            { "BRL", "Brazilian real" },
+            { "CAD", "Canadian dollar" },
+            { "CHF", "Swiss franc" },
+            { "CNY", "Chinese yuan" },
+            { "CZK", "Czech koruna" },
+            { "DKK", "Danish krone" },
+            { "DZD", "Algerian dinar" },
+            { "EUR", "Euro" },
+            { "GBP", "Pound sterling" },
+            { "HKD", "Hong Kong dollar" },
+            { "HUF", "Hungarian forint" },
+            { "INR", "Indian rupee" },
+            { "JPY", "Japanese yen" },
+            { "MAD", "Moroccan dirham" },
+            { "MXN", "Mexican peso" },
+            { "NOK", "Norwegian krone" },
+            { "NZD", "New Zealand dollar" },
+            { "PLN", "Polish zloty" },
+            { "RON", "Romanian leu" },
+            { "SEK", "Swedish krona" },
+            { "SGD", "Singapore dollar" },
+            { "TND", "Tunisian dinar" },
+            { "TRY", "Turkish lira" },
+            { "USD", "US dollar" },
+            { "XAF", "Central African CFA franc" },
+            { "XOF", "West African CFA franc" },
+            { "XPF", "CFP franc" },
+            { "ZAR", "South African rand" },
+        };
+    }
+}
