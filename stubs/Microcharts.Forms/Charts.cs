@@ -10,8 +10,6 @@ namespace Microcharts
 {
     public enum LineMode { None, Spline, Straight }
 
-    public enum PointMode { None, Circle, Square }
-
     public class ChartEntry
     {
         public ChartEntry(float value) { Value = value; }
@@ -20,8 +18,6 @@ namespace Microcharts
         public string Label { get; set; }
         public string ValueLabel { get; set; }
         public SKColor Color { get; set; } = SKColors.Black;
-        public SKColor TextColor { get; set; } = SKColors.Gray;
-        public SKColor ValueLabelColor { get; set; } = SKColors.Gray;
 
         public override string ToString()
         {
@@ -32,11 +28,6 @@ namespace Microcharts
     public abstract class Chart
     {
         public IEnumerable<ChartEntry> Entries { get; set; } = Enumerable.Empty<ChartEntry>();
-        public float? MinValue { get; set; }
-        public float? MaxValue { get; set; }
-        public float LabelTextSize { get; set; } = 16;
-        public SKColor BackgroundColor { get; set; } = SKColors.White;
-        public float Margin { get; set; } = 20;
     }
 
     public class DonutChart : Chart
@@ -44,24 +35,13 @@ namespace Microcharts
         public float HoleRadius { get; set; } = 0.5f;
     }
 
-    public class RadialGaugeChart : Chart
+    public class BarChart : Chart
     {
     }
 
-    public class PointChart : Chart
-    {
-        public PointMode PointMode { get; set; } = PointMode.Circle;
-        public float PointSize { get; set; } = 14;
-    }
-
-    public class BarChart : PointChart
-    {
-    }
-
-    public class LineChart : PointChart
+    public class LineChart : Chart
     {
         public LineMode LineMode { get; set; } = LineMode.Spline;
-        public float LineSize { get; set; } = 3;
     }
 }
 

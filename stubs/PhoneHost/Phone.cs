@@ -65,7 +65,6 @@ public sealed partial class Phone : IDisposable
         UserDialogs.Shown += OnDialog;
         CrossLocalNotifications.Shown += OnNotification;
         Xamarin.Essentials.Browser.Opened += OnOpened;
-        Launcher.Opened += OnOpened;
     }
 
     /// <summary>Sets up Forms as the Android head does, creates the app, sends start; returns the first screen.</summary>
@@ -230,7 +229,6 @@ public sealed partial class Phone : IDisposable
         UserDialogs.Shown -= OnDialog;
         CrossLocalNotifications.Shown -= OnNotification;
         Xamarin.Essentials.Browser.Opened -= OnOpened;
-        Launcher.Opened -= OnOpened;
         platform?.StopTimers();
         ui.Dispose();
         Server?.Dispose();

@@ -2,11 +2,8 @@
 // preferences kept in a file in the app's storage, <FileSystem.AppDataDirectory>/settings.txt
 // (or <fileName>.txt when a file name is given), one "key=value" a line (\\, \n, \r and = escaped).
 // The file is read on first use, again whenever it changed on disk or the storage root moved,
-// and written on each change. Setting a null string removes the key. Values are stored in the
-// invariant culture; dates as round-trip text.
-using System;
+// and written on each change. Setting a null string removes the key.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using Plugin.Settings.Abstractions;
@@ -18,19 +15,8 @@ namespace Plugin.Settings.Abstractions
     {
         string GetValueOrDefault(string key, string defaultValue, string fileName = null);
         bool GetValueOrDefault(string key, bool defaultValue, string fileName = null);
-        int GetValueOrDefault(string key, int defaultValue, string fileName = null);
-        long GetValueOrDefault(string key, long defaultValue, string fileName = null);
-        double GetValueOrDefault(string key, double defaultValue, string fileName = null);
-        DateTime GetValueOrDefault(string key, DateTime defaultValue, string fileName = null);
         bool AddOrUpdateValue(string key, string value, string fileName = null);
         bool AddOrUpdateValue(string key, bool value, string fileName = null);
-        bool AddOrUpdateValue(string key, int value, string fileName = null);
-        bool AddOrUpdateValue(string key, long value, string fileName = null);
-        bool AddOrUpdateValue(string key, double value, string fileName = null);
-        bool AddOrUpdateValue(string key, DateTime value, string fileName = null);
-        void Remove(string key, string fileName = null);
-        void Clear(string fileName = null);
-        bool Contains(string key, string fileName = null);
     }
 }
 
@@ -43,8 +29,6 @@ namespace Plugin.Settings
 
     public class SettingsImplementation : ISettings
     {
-        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-
         class Store
         {
             public long Stamp = -1;
@@ -147,51 +131,7 @@ namespace Plugin.Settings
             return bool.TryParse(Get(key, fileName), out var v) ? v : defaultValue;
         }
 
-        public int GetValueOrDefault(string key, int defaultValue, string fileName = null)
-        {
-            return int.TryParse(Get(key, fileName), NumberStyles.Integer, Inv, out var v) ? v : defaultValue;
-        }
-
-        public long GetValueOrDefault(string key, long defaultValue, string fileName = null)
-        {
-            return long.TryParse(Get(key, fileName), NumberStyles.Integer, Inv, out var v) ? v : defaultValue;
-        }
-
-        public double GetValueOrDefault(string key, double defaultValue, string fileName = null)
-        {
-            return double.TryParse(Get(key, fileName), NumberStyles.Float, Inv, out var v) ? v : defaultValue;
-        }
-
-        public DateTime GetValueOrDefault(string key, DateTime defaultValue, string fileName = null)
-        {
-            return DateTime.TryParse(Get(key, fileName), Inv, DateTimeStyles.RoundtripKind, out var v) ? v : defaultValue;
-        }
-
         public bool AddOrUpdateValue(string key, string value, string fileName = null) { return Set(key, value, fileName); }
         public bool AddOrUpdateValue(string key, bool value, string fileName = null) { return Set(key, value.ToString(), fileName); }
-        public bool AddOrUpdateValue(string key, int value, string fileName = null) { return Set(key, value.ToString(Inv), fileName); }
-        public bool AddOrUpdateValue(string key, long value, string fileName = null) { return Set(key, value.ToString(Inv), fileName); }
-        public bool AddOrUpdateValue(string key, double value, string fileName = null) { return Set(key, value.ToString("R", Inv), fileName); }
-        public bool AddOrUpdateValue(string key, DateTime value, string fileName = null) { return Set(key, value.ToString("o", Inv), fileName); }
-
-        public void Remove(string key, string fileName = null)
-        {
-            Set(key, null, fileName);
-        }
-
-        public void Clear(string fileName = null)
-        {
-            lock (stores)
-            {
-                var values = Load(fileName, out var path);
-                values.Clear();
-                Save(path, values);
-            }
-        }
-
-        public bool Contains(string key, string fileName = null)
-        {
-            return Get(key, fileName) != null;
-        }
     }
 }

@@ -2,8 +2,7 @@
 // build throws NotImplementedInReferenceAssemblyException for these): the members the app calls.
 //
 // Host hooks:
-//   Connectivity.NetworkAccess { get; set; }   set it to switch the network; a change raises
-//                                              Connectivity.ConnectivityChanged. Default Internet.
+//   Connectivity.NetworkAccess { get; set; }   set it to switch the network. Default Internet.
 //   FileSystem.Root { get; set; }               the app's storage; AppDataDirectory = Root/files,
 //                                              CacheDirectory = Root/cache (created on use).
 //                                              Default <temp>/Acquisition.
@@ -12,8 +11,7 @@
 //   Permissions.Requested                       raised when the app asks (RequestAsync) before the
 //                                              status is read, so the host may answer by SetStatus.
 //   AppInfo.VersionString { get; set; }         default "1.0".
-//   Browser.Opened / Launcher.Opened            raised with each address opened; LastUri keeps it.
-//   MainThread.BeginInvokeOnMainThread          forwards to Xamarin.Forms' Device (the host's loop).
+//   Browser.Opened                              raised with each address opened; LastUri keeps it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,29 +21,9 @@ namespace Xamarin.Essentials
 {
     public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
 
-    public class ConnectivityChangedEventArgs : EventArgs
-    {
-        public ConnectivityChangedEventArgs(NetworkAccess access) { NetworkAccess = access; }
-        public NetworkAccess NetworkAccess { get; }
-    }
-
     public static class Connectivity
     {
-        static NetworkAccess access = NetworkAccess.Internet;
-
-        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
-
-        public static NetworkAccess NetworkAccess
-        {
-            get { return access; }
-            set
-            {
-                if (access == value)
-                    return;
-                access = value;
-                ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(value));
-            }
-        }
+        public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
     }
 
     public static class FileSystem
@@ -103,8 +81,6 @@ namespace Xamarin.Essentials
         }
 
         public class Camera : BasePermission { }
-        public class StorageRead : BasePermission { }
-        public class StorageWrite : BasePermission { }
     }
 
     public static class AppInfo
@@ -124,27 +100,6 @@ namespace Xamarin.Essentials
             LastUri = uri;
             Opened?.Invoke(uri);
             return Task.FromResult(true);
-        }
-    }
-
-    public static class Launcher
-    {
-        public static event Action<string> Opened;
-        public static string LastUri { get; private set; }
-
-        public static Task<bool> OpenAsync(string uri)
-        {
-            LastUri = uri;
-            Opened?.Invoke(uri);
-            return Task.FromResult(true);
-        }
-    }
-
-    public static class MainThread
-    {
-        public static void BeginInvokeOnMainThread(Action action)
-        {
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
         }
     }
 }

@@ -17,8 +17,6 @@ namespace ZXing.Mobile
     public class MobileBarcodeScanningOptions
     {
         public List<BarcodeFormat> PossibleFormats { get; set; } = new List<BarcodeFormat>();
-        public bool? TryHarder { get; set; }
-        public bool? UseFrontCameraIfAvailable { get; set; }
     }
 }
 
@@ -28,20 +26,15 @@ namespace ZXing.Net.Mobile.Forms
 
     public class ZXingScannerPage : ContentPage
     {
-        public ZXingScannerPage(MobileBarcodeScanningOptions options = null, View customOverlay = null)
+        public ZXingScannerPage(MobileBarcodeScanningOptions options = null)
         {
             Options = options ?? new MobileBarcodeScanningOptions();
-            CustomOverlay = customOverlay;
-            if (customOverlay != null)
-                Content = customOverlay;
         }
 
         public event ScanResultDelegate OnScanResult;
 
         public MobileBarcodeScanningOptions Options { get; }
-        public View CustomOverlay { get; }
         public bool IsScanning { get; set; }
-        public bool IsAnalyzing { get; set; } = true;
 
         protected override void OnAppearing()
         {
@@ -63,7 +56,7 @@ namespace ZXing.Net.Mobile.Forms
         public bool RaiseScanResult(Result result)
         {
             var formats = Options.PossibleFormats;
-            if (!IsScanning || !IsAnalyzing || result == null)
+            if (!IsScanning || result == null)
                 return false;
             if (formats != null && formats.Count > 0 && !formats.Contains(result.BarcodeFormat))
                 return false;
