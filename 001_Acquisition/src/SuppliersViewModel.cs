@@ -61,6 +61,11 @@ namespace Acquisition
             Mgr = SuppliersManager.Instance;
             Types = new List<string> { Resources.Resources.AllTypes, Resources.Resources.Suppliers, Resources.Resources.Customers };
 
+            // The manager keeps its list and filter from page to page: show the filter the list has
+            // (a type value is its choice's index).
+            SearchText = Mgr.DataFilter.Filters.FirstOrDefault(f => f.property == "search")?.value;
+            int.TryParse(Mgr.DataFilter.Filters.FirstOrDefault(f => f.property == "type")?.value, out _filterTypeIndex);
+
             LoadItemsCommand = new Command(async () => await LoadItems(true));
             LoadMoreItemsCommand = new Command(async () => await LoadItems(false));
             SearchCommand = new Command(Search);

@@ -49,6 +49,9 @@ public sealed partial class Phone : IDisposable
     public Phone(string dataDir = null, string serverUrl = null)
     {
         ownsData = dataDir == null;
+        // A test thread waiting in Settle holds a pool thread; on a machine of few cores the app's
+        // background work (loads, HTTP answers) would then wait for the pool to grow.
+        ThreadPool.SetMinThreads(Math.Max(32, Environment.ProcessorCount), Math.Max(32, Environment.ProcessorCount));
         DataDir = Path.GetFullPath(dataDir ?? Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")));
         Directory.CreateDirectory(DataDir);
         if (serverUrl == null) serverUrl = (Server = ApiServerHost.Start()).BaseUrl;

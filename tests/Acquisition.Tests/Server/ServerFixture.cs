@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net;
+using System.Net.Http;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Acquisition.ApiStandIn;
@@ -71,6 +74,25 @@ namespace Acquisition.Tests.Server
         /// <summary>Loads an empty list, which stops the manager's refresh timer of documents still
         /// in recognition, so that it sends no requests after the test.</summary>
         public Task Quiet(DocumentsManager m) => Load(m, () => m.Search("no document matches this"));
+
+        /// <summary>Keeps a password sign-in's token in the preferences, as the login page does.</summary>
+        public void SignedIn(string dossier)
+        {
+            using (var http = new HttpClient())
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    ["grant_type"] = "password", ["username"] = ServerFixture.Email, ["password"] = ServerFixture.Password,
+                });
+                var token = JsonDocument.Parse(http.PostAsync(Server.BaseUrl + "token", form).Result.Content.ReadAsStringAsync().Result).RootElement;
+                Settings.UserId = token.GetProperty("userName").GetString();
+                Settings.AuthToken = token.GetProperty("access_token").GetString();
+                Settings.AuthRefreshToken = token.GetProperty("refresh_token").GetString();
+                Settings.UserExpires = token.GetProperty(".expires").GetString();
+            }
+            Settings.UserEmail = ServerFixture.Email;
+            Settings.Dossier = dossier;
+        }
 
         public static HttpStatusCode Status(Exception ex) => ((HttpWebResponse)((WebException)ex).Response).StatusCode;
 
