@@ -52,7 +52,9 @@ public sealed partial class Phone
             case "search":
                 var bar = Hits("field").Select(h => h.Element).OfType<SearchBar>().FirstOrDefault() ?? throw new HostException("no search bar on screen");
                 SetText(bar, rest);
-                ((ISearchBarController)bar).OnSearchButtonPressed();
+                // Clearing the box is enough: a phone's keyboard has no search key for empty text.
+                if (rest != "")
+                    ((ISearchBarController)bar).OnSearchButtonPressed();
                 return;
             case "refresh":
                 var list = Descendants(CurrentPage).OfType<ListView>().FirstOrDefault(l => l.IsVisible && l.IsPullToRefreshEnabled) ?? throw new HostException("no list to pull on screen");
