@@ -163,6 +163,7 @@ namespace Acquisition
             Modules.Documents.PurchasesDocumentManager.Reset();
             Modules.Documents.SalesDocumentManager.Reset();
             SuppliersManager.Reset();
+            Modules.MultiDossier.MultiDossierManager.Reset();
 
             // Picks the page again from the now cleared settings.
             SetMainPageAsync();
@@ -228,7 +229,7 @@ namespace Acquisition
                         {
                             if (!await RefreshTokenAsync())
                             {
-                                LogOut();
+                                Device.BeginInvokeOnMainThread(LogOut);
                             }
                             else
                             {

@@ -169,6 +169,8 @@ namespace Acquisition
                 if (!res.HaveError)
                 {
                     App.SetCurrentUserAccount(res.Data);
+                    // The company file list asks for the signed-in email at the next start.
+                    Settings.UserEmail = res.Data.userName;
                     return;
                 }
 

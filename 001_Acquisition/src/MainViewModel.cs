@@ -54,8 +54,8 @@ namespace Acquisition
 
                         if (!await RefreshTokenAsync())
                         {
-                            // Runs on the background thread started by Task.Run.
-                            App.LogOut();
+                            // Task.Run runs this on a background thread; pages change on the main one.
+                            Device.BeginInvokeOnMainThread(App.LogOut);
                         }
                     }
                 }

@@ -55,7 +55,9 @@ namespace Acquisition.Views
         private async void WebViewOnNavigated(Object sender, WebNavigatedEventArgs e)
         {
             // Navigated fires for every page the web view loads, so this runs many times; only an
-            // address that carries a token moves the screen on.
+            // address that carries a token moves the screen on. The overlay Navigating shows for
+            // the sent form ends here.
+            UserDialogs.Instance.HideLoading();
             var token = ExtractTokenFromUrl(e.Url);
 
             if (token != "")

@@ -1,9 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Net.Http;
-using System.Text.Json;
-using Acquisition.PhoneHost;
 using Acquisition.Tests.Server;
 using Acquisition.Views;
 using Xunit;
@@ -12,42 +6,9 @@ namespace Acquisition.Tests.Host
 {
     /// <summary>Issue 4: the app starts on the phone host to the right first screen for each state.</summary>
     [Collection("server")]
-    public sealed class FirstScreenTests : IDisposable
+    public sealed class FirstScreenTests : PhoneTest
     {
-        readonly ServerFixture fixture;
-        readonly string data = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
-        readonly Phone phone;
-
-        public FirstScreenTests(ServerFixture fixture)
-        {
-            this.fixture = fixture;
-            phone = new Phone(data, fixture.Server.BaseUrl);
-        }
-
-        public void Dispose()
-        {
-            phone.Dispose();
-            Directory.Delete(data, true);
-        }
-
-        /// <summary>Keeps a password sign-in's token in the preferences, as the login page does.</summary>
-        void SignedIn(string dossier)
-        {
-            using (var http = new HttpClient())
-            {
-                var form = new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["grant_type"] = "password", ["username"] = ServerFixture.Email, ["password"] = ServerFixture.Password,
-                });
-                var token = JsonDocument.Parse(http.PostAsync(fixture.Server.BaseUrl + "token", form).Result.Content.ReadAsStringAsync().Result).RootElement;
-                Settings.UserId = token.GetProperty("userName").GetString();
-                Settings.AuthToken = token.GetProperty("access_token").GetString();
-                Settings.AuthRefreshToken = token.GetProperty("refresh_token").GetString();
-                Settings.UserExpires = token.GetProperty(".expires").GetString();
-            }
-            Settings.UserEmail = ServerFixture.Email;
-            Settings.Dossier = dossier;
-        }
+        public FirstScreenTests(ServerFixture fixture) : base(fixture) { }
 
         [Fact]
         public void NetworkOffShowsTheOfflinePageUntilReloadWithTheNetworkOn()
@@ -73,7 +34,7 @@ namespace Acquisition.Tests.Host
         [Fact]
         public void SignedInWithoutCompanyFileShowsTheCompanyFileList()
         {
-            SignedIn(null);
+            fixture.SignedIn(null);
             var screen = phone.Start();
             Assert.IsType<MultiDossierListPage>(phone.CurrentPage);
             Assert.Contains("] Martin Bakery", screen);
@@ -83,7 +44,7 @@ namespace Acquisition.Tests.Host
         [Fact]
         public void SignedInWithCompanyFileShowsTheMenuAndDashboard()
         {
-            SignedIn("Martin Bakery");
+            fixture.SignedIn("Martin Bakery");
             var screen = phone.Start();
             Assert.IsType<HomePage>(phone.CurrentPage);
             Assert.Contains("[Chart] ", screen);

@@ -72,6 +72,19 @@ namespace Acquisition.Tests.Server
         /// in recognition, so that it sends no requests after the test.</summary>
         public Task Quiet(DocumentsManager m) => Load(m, () => m.Search("no document matches this"));
 
+        /// <summary>Keeps a session of the user in the phone's preferences, as a sign-in does; call
+        /// after creating the Phone, before Start.</summary>
+        public void SignedIn(string dossier, string email = Email)
+        {
+            Session s;
+            lock (Store.Sync) s = Store.Issue(Store.User(email), null, Server.TokenLifetime);
+            Settings.UserId = Settings.UserEmail = email;
+            Settings.AuthToken = s.Access;
+            Settings.AuthRefreshToken = s.Refresh;
+            Settings.UserExpires = s.Expires.ToString("R");
+            Settings.Dossier = dossier;
+        }
+
         public static HttpStatusCode Status(Exception ex) => ((HttpWebResponse)((WebException)ex).Response).StatusCode;
 
         public void Dispose()
