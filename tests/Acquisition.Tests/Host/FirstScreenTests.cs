@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using Acquisition.PhoneHost;
 using Acquisition.Tests.Server;
 using Acquisition.Views;
 using Xunit;
@@ -9,23 +6,9 @@ namespace Acquisition.Tests.Host
 {
     /// <summary>Issue 4: the app starts on the phone host to the right first screen for each state.</summary>
     [Collection("server")]
-    public sealed class FirstScreenTests : IDisposable
+    public sealed class FirstScreenTests : PhoneTest
     {
-        readonly ServerFixture fixture;
-        readonly string data = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
-        readonly Phone phone;
-
-        public FirstScreenTests(ServerFixture fixture)
-        {
-            this.fixture = fixture;
-            phone = new Phone(data, fixture.Server.BaseUrl);
-        }
-
-        public void Dispose()
-        {
-            phone.Dispose();
-            Directory.Delete(data, true);
-        }
+        public FirstScreenTests(ServerFixture fixture) : base(fixture) { }
 
         [Fact]
         public void NetworkOffShowsTheOfflinePageUntilReloadWithTheNetworkOn()

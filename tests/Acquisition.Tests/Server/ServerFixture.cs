@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Net;
-using System.Net.Http;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Acquisition.ApiStandIn;
@@ -75,22 +72,16 @@ namespace Acquisition.Tests.Server
         /// in recognition, so that it sends no requests after the test.</summary>
         public Task Quiet(DocumentsManager m) => Load(m, () => m.Search("no document matches this"));
 
-        /// <summary>Keeps a password sign-in's token in the preferences, as the login page does.</summary>
-        public void SignedIn(string dossier)
+        /// <summary>Keeps a session of the user in the phone's preferences, as a sign-in does; call
+        /// after creating the Phone, before Start.</summary>
+        public void SignedIn(string dossier, string email = Email)
         {
-            using (var http = new HttpClient())
-            {
-                var form = new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["grant_type"] = "password", ["username"] = ServerFixture.Email, ["password"] = ServerFixture.Password,
-                });
-                var token = JsonDocument.Parse(http.PostAsync(Server.BaseUrl + "token", form).Result.Content.ReadAsStringAsync().Result).RootElement;
-                Settings.UserId = token.GetProperty("userName").GetString();
-                Settings.AuthToken = token.GetProperty("access_token").GetString();
-                Settings.AuthRefreshToken = token.GetProperty("refresh_token").GetString();
-                Settings.UserExpires = token.GetProperty(".expires").GetString();
-            }
-            Settings.UserEmail = ServerFixture.Email;
+            Session s;
+            lock (Store.Sync) s = Store.Issue(Store.User(email), null, Server.TokenLifetime);
+            Settings.UserId = Settings.UserEmail = email;
+            Settings.AuthToken = s.Access;
+            Settings.AuthRefreshToken = s.Refresh;
+            Settings.UserExpires = s.Expires.ToString("R");
             Settings.Dossier = dossier;
         }
 

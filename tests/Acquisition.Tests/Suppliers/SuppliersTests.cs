@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using Acquisition.ApiStandIn;
 using Acquisition.Modules.Suppliers;
 using Acquisition.PhoneHost;
+using Acquisition.Tests.Host;
 using Acquisition.Tests.Server;
 using Acquisition.Views;
 using Ixriren.Common.Singleton;
@@ -15,28 +16,22 @@ namespace Acquisition.Tests.Suppliers
 {
     /// <summary>Issue 8: suppliers and the company account, driven on the phone host.</summary>
     [Collection("server")]
-    public sealed class SuppliersTests : IDisposable
+    public sealed class SuppliersTests : PhoneTest
     {
-        readonly ServerFixture fx;
-        readonly string data = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
-        readonly Phone phone;
         readonly string name = "Aaa Test " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        public SuppliersTests(ServerFixture fx)
+        public SuppliersTests(ServerFixture fixture) : base(fixture)
         {
-            this.fx = fx;
-            phone = new Phone(data, fx.Server.BaseUrl);
             SuppliersManager.Reset(); // kept by the process, as by a phone's
-            fx.SignedIn("Martin Bakery");
+            fixture.SignedIn("Martin Bakery");
             phone.Start();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            phone.Dispose();
-            Directory.Delete(data, true);
+            base.Dispose();
             SuppliersManager.Reset();
-            lock (fx.Store.Sync) fx.Store.Suppliers.RemoveAll(s => s.Name == name);
+            lock (fixture.Store.Sync) fixture.Store.Suppliers.RemoveAll(s => s.Name == name);
         }
 
         string Open(string item)
@@ -47,15 +42,15 @@ namespace Acquisition.Tests.Suppliers
 
         static int Rows(string screen) => screen.Split('\n').Count(l => l.StartsWith("[Row "));
 
-        SupplierRecord Stored() { lock (fx.Store.Sync) return fx.Store.Suppliers.FirstOrDefault(s => s.Name == name); }
+        SupplierRecord Stored() { lock (fixture.Store.Sync) return fixture.Store.Suppliers.FirstOrDefault(s => s.Name == name); }
 
-        void Add(JsonObject supplier) { lock (fx.Store.Sync) fx.Store.SaveSupplier(ServerFixture.Email, null, supplier); }
+        void Add(JsonObject supplier) { lock (fixture.Store.Sync) fixture.Store.SaveSupplier(ServerFixture.Email, null, supplier); }
 
         [Fact]
         public void ListShowsAPageLoadsMoreOnScrollAndRefreshes()
         {
             int all;
-            lock (fx.Store.Sync) all = fx.Store.SupplierList(ServerFixture.Email, 0, null).Count;
+            lock (fixture.Store.Sync) all = fixture.Store.SupplierList(ServerFixture.Email, 0, null).Count;
             Assert.Equal(20, Rows(Open("Suppliers")));
             Assert.IsType<SuppliersPage>(phone.CurrentPage);
             Assert.Equal(all, Rows(phone.Run("more")));
@@ -143,15 +138,15 @@ namespace Acquisition.Tests.Suppliers
         {
             JsonObject account, saved;
             var fax = "+33 " + Environment.TickCount;
-            lock (fx.Store.Sync) { account = fx.Store.User(ServerFixture.Email).Account; saved = (JsonObject)account.DeepClone(); account["fax"] = fax; }
+            lock (fixture.Store.Sync) { account = fixture.Store.User(ServerFixture.Email).Account; saved = (JsonObject)account.DeepClone(); account["fax"] = fax; }
             try
             {
                 Assert.Contains("[Entry] Fax = " + fax, Open("My account"));
                 phone.Run("pick Country Germany");
                 Assert.Contains("[Toast] Account saved", phone.Run("tap Save"));
-                lock (fx.Store.Sync) Assert.Equal("DE", (string)account["country"]);
+                lock (fixture.Store.Sync) Assert.Equal("DE", (string)account["country"]);
             }
-            finally { lock (fx.Store.Sync) { account["country"] = saved["country"]?.DeepClone(); account["fax"] = saved["fax"]?.DeepClone(); } }
+            finally { lock (fixture.Store.Sync) { account["country"] = saved["country"]?.DeepClone(); account["fax"] = saved["fax"]?.DeepClone(); } }
         }
 
         [Fact]
