@@ -102,13 +102,16 @@ namespace Acquisition
             // if no more document to upload
             if (!Mgr.Data.Any())
             {
-                // open the invoice page
+                // open the invoice page; its list loads only when empty, so the held data is
+                // dropped to show the new document
                 if (e.Type == "purchases")
                 {
+                    PurchasesDocumentManager.Instance.Data.Clear();
                     MenuViewModel.ShowPurchases();
                 }
                 else
                 {
+                    SalesDocumentManager.Instance.Data.Clear();
                     MenuViewModel.ShowSales();
                 }
             }
