@@ -12,7 +12,7 @@ namespace Acquisition.Tests.Host
     {
         protected readonly ServerFixture fixture;
         protected readonly string data = Path.Combine(Path.GetTempPath(), "phone-test-" + Guid.NewGuid().ToString("N"));
-        protected readonly Phone phone;
+        protected Phone phone;
 
         protected PhoneTest(ServerFixture fixture)
         {

@@ -40,11 +40,11 @@ namespace Acquisition.Tests.Rules
 
             var list = await new SupplierApi().FetchDataList(new PagerInfo { Page = 2, Limit = 20, Total = 70 }, null, filter.AsUrlParams);
 
-            Assert.Equal("/api/suppliers?sort=[{ \"property\":\"importdate\",\"direction\":\"DESC\"}]&page=3&start=40&limit=20&filter=[{\"property\":\"type\",\"value\":\"1\"}]", server.LastUrl);
+            Assert.Contains("/api/suppliers?sort=[{ \"property\":\"importdate\",\"direction\":\"DESC\"}]&page=3&start=40&limit=20&filter=[{\"property\":\"type\",\"value\":\"1\"}]", server.Urls);
             Assert.Equal(3, list.Page);
 
             await new SupplierApi().FetchDataList(new PagerInfo(), null, new DataFilter().AsUrlParams);
-            Assert.Equal("/api/suppliers?sort=[{ \"property\":\"importdate\",\"direction\":\"DESC\"}]&limit=20", server.LastUrl);
+            Assert.Contains("/api/suppliers?sort=[{ \"property\":\"importdate\",\"direction\":\"DESC\"}]&limit=20", server.Urls);
         }
 
         [Fact]
@@ -54,14 +54,14 @@ namespace Acquisition.Tests.Rules
             ApplicationParameters.BaseCashManagerApiUrl = server.BaseUrl;
 
             await new SupplierApi().Fetch(42);
-            Assert.Equal("/api/suppliers/42/", server.LastUrl);
+            Assert.Contains("/api/suppliers/42/", server.Urls);
             await new CashManagerAccountApi().FetchEncapsulated(0);
-            Assert.Equal("/api/account/0", server.LastUrl);
+            Assert.Contains("/api/account/0", server.Urls);
             await new DocumentApi(DocumentApi.TypeSales).Fetch(7);
-            Assert.Equal("/api/v2/documents/7", server.LastUrl);
+            Assert.Contains("/api/v2/documents/7", server.Urls);
             // No DetailUri: the id follows the list address.
             await new DocumentPurchaseBoxApi().Fetch(5);
-            Assert.Equal("/api/box/upload/purchases/5", server.LastUrl);
+            Assert.Contains("/api/box/upload/purchases/5", server.Urls);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -7,13 +8,14 @@ using System.Threading.Tasks;
 namespace Acquisition.Tests.Rules
 {
     /// <summary>
-    /// Answers every request with one JSON body and keeps the raw address the client asked for.
+    /// Answers every request with one JSON body and keeps the raw addresses clients asked for (a
+    /// document list's refresh timer left by another test may ask too).
     /// </summary>
     public sealed class CaptureServer : IDisposable
     {
         readonly HttpListener _listener = new HttpListener();
         public string BaseUrl { get; }
-        public string LastUrl { get; private set; }
+        public readonly ConcurrentQueue<string> Urls = new ConcurrentQueue<string>();
         public string Body { get; set; } = "{}";
 
         public CaptureServer()
@@ -34,7 +36,7 @@ namespace Acquisition.Tests.Rules
             {
                 HttpListenerContext context;
                 try { context = await _listener.GetContextAsync(); } catch { return; }
-                LastUrl = WebUtility.UrlDecode(context.Request.RawUrl);
+                Urls.Enqueue(WebUtility.UrlDecode(context.Request.RawUrl));
                 var bytes = Encoding.UTF8.GetBytes(Body);
                 context.Response.ContentType = "application/json";
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -145,7 +145,7 @@ namespace Acquisition.Tests.Rules
             {
                 var probe = new FilterProbe { DateFilterIdx = idx };
                 await probe.Load();
-                var query = server.LastUrl.Split("&filter=");
+                var query = server.Urls.Last(u => u.StartsWith("/api/v2/documents/purchases")).Split("&filter=");
                 if (expected[idx] == null)
                 {
                     Assert.Single(query);
