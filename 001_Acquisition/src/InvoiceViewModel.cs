@@ -166,6 +166,8 @@ namespace Acquisition
                 {
                     UserDialogs.Instance.HideLoading();
                     UserDialogs.Instance.Alert(Resources.Resources.InvoicePageUnableToLoad);
+                    // Nothing was loaded to edit, so leaving must not ask to save.
+                    PreparedLoadedData();
                     await Navigation.PopAsync(true);
                 }  
             }

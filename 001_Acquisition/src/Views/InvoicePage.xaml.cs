@@ -1,3 +1,4 @@
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -14,6 +15,9 @@ namespace Acquisition.Views
             InitializeComponent();
             BindingContext = this.viewModel = viewModel;
             viewModel.Navigation = Navigation;
+            // AddVat adds to the same Vats list and announces Item: a copy of the list makes the
+            // lines redraw, while their entries still edit the document's Vat objects.
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(viewModel.Item)) BindableLayout.SetItemsSource(VatLines, viewModel.Item?.Vats?.ToList()); };
         }
 
         protected override void OnAppearing()

@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
-using System.Text.Json;
 using Acquisition.PhoneHost;
 using Acquisition.Tests.Server;
 using Acquisition.Views;
@@ -30,25 +27,6 @@ namespace Acquisition.Tests.Host
             Directory.Delete(data, true);
         }
 
-        /// <summary>Keeps a password sign-in's token in the preferences, as the login page does.</summary>
-        void SignedIn(string dossier)
-        {
-            using (var http = new HttpClient())
-            {
-                var form = new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["grant_type"] = "password", ["username"] = ServerFixture.Email, ["password"] = ServerFixture.Password,
-                });
-                var token = JsonDocument.Parse(http.PostAsync(fixture.Server.BaseUrl + "token", form).Result.Content.ReadAsStringAsync().Result).RootElement;
-                Settings.UserId = token.GetProperty("userName").GetString();
-                Settings.AuthToken = token.GetProperty("access_token").GetString();
-                Settings.AuthRefreshToken = token.GetProperty("refresh_token").GetString();
-                Settings.UserExpires = token.GetProperty(".expires").GetString();
-            }
-            Settings.UserEmail = ServerFixture.Email;
-            Settings.Dossier = dossier;
-        }
-
         [Fact]
         public void NetworkOffShowsTheOfflinePageUntilReloadWithTheNetworkOn()
         {
@@ -73,7 +51,7 @@ namespace Acquisition.Tests.Host
         [Fact]
         public void SignedInWithoutCompanyFileShowsTheCompanyFileList()
         {
-            SignedIn(null);
+            fixture.SignedIn(null);
             var screen = phone.Start();
             Assert.IsType<MultiDossierListPage>(phone.CurrentPage);
             Assert.Contains("] Martin Bakery", screen);
@@ -83,7 +61,7 @@ namespace Acquisition.Tests.Host
         [Fact]
         public void SignedInWithCompanyFileShowsTheMenuAndDashboard()
         {
-            SignedIn("Martin Bakery");
+            fixture.SignedIn("Martin Bakery");
             var screen = phone.Start();
             Assert.IsType<HomePage>(phone.CurrentPage);
             Assert.Contains("[Chart] ", screen);

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net;
+using System.Net.Http;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Acquisition.ApiStandIn;
@@ -49,6 +52,25 @@ namespace Acquisition.Tests.Server
             ApplicationParameters.BaseCashManagerApiUrl = Server.BaseUrl;
             IxrirenApiParameters.UserAccessToken = token;
             IxrirenApiParameters.UserEmail = email;
+        }
+
+        /// <summary>Keeps a password sign-in's token in the preferences, as the login page does.</summary>
+        public void SignedIn(string dossier)
+        {
+            using (var http = new HttpClient())
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    ["grant_type"] = "password", ["username"] = ServerFixture.Email, ["password"] = ServerFixture.Password,
+                });
+                var token = JsonDocument.Parse(http.PostAsync(Server.BaseUrl + "token", form).Result.Content.ReadAsStringAsync().Result).RootElement;
+                Settings.UserId = token.GetProperty("userName").GetString();
+                Settings.AuthToken = token.GetProperty("access_token").GetString();
+                Settings.AuthRefreshToken = token.GetProperty("refresh_token").GetString();
+                Settings.UserExpires = token.GetProperty(".expires").GetString();
+            }
+            Settings.UserEmail = ServerFixture.Email;
+            Settings.Dossier = dossier;
         }
 
         /// <summary>Runs start (which makes the manager load) on the UI thread and waits for
