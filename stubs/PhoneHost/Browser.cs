@@ -1,3 +1,5 @@
+// Part of the phone stand-in (see Phone.cs): the web view's browser, fetching pages from the API
+// server stand-in.
 using System;
 using System.Linq;
 using System.Net;

@@ -1,3 +1,4 @@
+// Part of the phone stand-in (see Phone.cs): the screen, drawn as text.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Part of the phone stand-in (see Phone.cs): the user's commands (tap, type, pick, back...).
 using System;
 using System.Collections.Generic;
 using System.IO;

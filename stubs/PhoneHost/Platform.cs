@@ -1,3 +1,5 @@
+// Part of the phone stand-in (see Phone.cs): what Xamarin.Forms asks of the platform, and the UI
+// thread.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

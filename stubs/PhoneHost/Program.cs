@@ -1,3 +1,4 @@
+// Part of the phone stand-in (see Phone.cs): the console program that starts the app.
 using System;
 
 namespace Acquisition.PhoneHost;
