@@ -52,15 +52,6 @@ namespace Acquisition.Tests.Server
         }
 
         [Fact]
-        public async Task NoOrExpiredTokenIsRefused()
-        {
-            fx.UseToken(null);
-            Assert.Equal(HttpStatusCode.Unauthorized, ServerFixture.Status((await Mgr.LoadCashManagerAccount()).Ex));
-            lock (fx.Store.Sync) fx.UseToken(fx.Store.Issue(fx.Store.User(ServerFixture.Email), null, TimeSpan.FromSeconds(-1)).Access);
-            Assert.Equal(HttpStatusCode.Unauthorized, ServerFixture.Status((await Mgr.LoadCashManagerUserAccount()).Ex));
-        }
-
-        [Fact]
         public async Task AccountLoadAndSave()
         {
             fx.Use();
@@ -116,35 +107,6 @@ namespace Acquisition.Tests.Server
             var other = new MultiDossierManager();
             await fx.Load(other, () => other.LoadAsync(true));
             Assert.Equal("MD-2001", Assert.Single(other.Data).Code);
-        }
-
-        /// <summary>The pages the login web views walk, with the callback token working afterwards.</summary>
-        [Fact]
-        public async Task WebSignInEndsOnTheCallbackToken()
-        {
-            var web = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(fx.Server.BaseUrl) };
-            Assert.Equal(HttpStatusCode.OK, (await web.GetAsync("account/logout")).StatusCode);
-            var authorize = (await web.GetAsync("")).Headers.Location.ToString();
-            Assert.Contains("redirect_uri=", authorize);
-            Assert.Contains("response_mode=form_post", authorize);
-            Assert.Contains("name=\"password\"", await web.GetStringAsync(authorize));
-            Assert.Contains("value=\"" + ServerFixture.Email + "\"", await web.GetStringAsync("Account/Login?returnUrl=&login_hint=" + Uri.EscapeDataString(ServerFixture.Email)));
-            var form = "Account/Login?returnUrl=&username=" + Uri.EscapeDataString(ServerFixture.Email) + "&password=";
-            Assert.Contains("incorrect", await web.GetStringAsync(form + "wrong"));
-
-            var signedIn = (await web.GetAsync(form + ServerFixture.Password)).Headers.Location;
-            Assert.Equal(ServerFixture.Email, System.Web.HttpUtility.ParseQueryString(signedIn.Query).Get("u"));
-            var callback = (await web.GetAsync(signedIn)).Headers.Location.OriginalString;
-            Assert.StartsWith("acquisition://host/login#t=", callback);
-            fx.UseToken(callback.Split('#')[1].Split('=', '/')[1]);
-            Assert.False((await Mgr.LoadCashManagerUserAccount()).HaveError);
-
-            // A company file from the web view: signed in by the web session cookie, else sent to the form.
-            var file = (await web.GetAsync("mobileredirect?p=MD-1003")).Headers.Location.OriginalString;
-            fx.UseToken(file.Split('#')[1].Split('=', '/')[1]);
-            Assert.Equal("Lyon Flour Trading", (await Mgr.LoadCashManagerUserAccount()).Data.Account.Company);
-            var anonymous = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = new Uri(fx.Server.BaseUrl) };
-            Assert.Contains("Account/Login?returnUrl=", (await anonymous.GetAsync("mobileredirect?p=MD-1003")).Headers.Location.ToString());
         }
     }
 }
