@@ -124,7 +124,7 @@ namespace Acquisition.Helpers
                 var queue = ReadQueue();
                 if (!queue.Any(d => d.FilePath == file.FilePath))
                 {
-                    queue.Add(new UploadFile { Filename = file.Filename, FilePath = file.FilePath, Type = file.Type, Category = file.Category, Size = file.Size, Date = file.Date });
+                    queue.Add(file);
                     WriteQueue(queue);
                 }
             };
@@ -149,6 +149,9 @@ namespace Acquisition.Helpers
             return JsonConvert.DeserializeObject<List<UploadFile>>(File.ReadAllText(QueuePath)) ?? new List<UploadFile>();
         }
 
+        /// <summary>
+        /// The photo's bytes are left out: they are read again from its file.
+        /// </summary>
         static void WriteQueue(List<UploadFile> queue)
         {
             File.WriteAllText(QueuePath, JsonConvert.SerializeObject(queue.Select(d => new { d.Filename, d.FilePath, d.Type, d.Category, d.Size, d.Date })));
