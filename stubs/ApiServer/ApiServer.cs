@@ -141,7 +141,8 @@ public sealed class ApiServer : IDisposable
         }
         var session = Authenticate(c);
         if (session == null) { await Send(c, 401, new { message = "Authorization has been denied for this request." }); return; }
-        var owner = session.Email;
+        // The data are the session's company file's; the user account and the file list the user's.
+        var owner = session.Dossier;
         int code = 200;
         string json = null;
         void Reply(object o, int status = 200) { json = JsonSerializer.Serialize(o, Store.Json); code = status; }
@@ -154,7 +155,7 @@ public sealed class ApiServer : IDisposable
             var body = m == "PUT" ? await Body(c) as JsonObject : null;
             lock (Store.Sync)
             {
-                var acc = Store.User(owner).Account;
+                var acc = Store.Dossier(owner).Account;
                 foreach (var p in body?.ToList() ?? new List<KeyValuePair<string, JsonNode>>())
                     if (!string.Equals(p.Key, "id", StringComparison.OrdinalIgnoreCase)) SetProp(acc, p.Key, p.Value?.DeepClone());
                 Reply(Wrapped(acc));
@@ -164,7 +165,7 @@ public sealed class ApiServer : IDisposable
         {
             lock (Store.Sync)
             {
-                var u = Store.User(owner);
+                var u = Store.User(session.Email);
                 var profile = (JsonObject)u.Profile.DeepClone();
                 var dossier = u.Dossiers.FirstOrDefault(d => d.Code == session.Dossier);
                 if (dossier != null) profile["company"] = dossier.Name;
@@ -175,8 +176,8 @@ public sealed class ApiServer : IDisposable
         {
             // Filter properties: "search" (or "query", "name", "code", "ewsIdent"): in name, ewsIdent, code.
             var email = Prop(await Body(c) as JsonObject, "EmailUser");
-            if (email != null && !string.Equals(email, owner, StringComparison.OrdinalIgnoreCase)) Reply(new { message = "Not this user's company files" }, 403);
-            else lock (Store.Sync) Reply(PageOf(Store.DossierList(owner, FilterValue(c, "search", "query", "name", "code", "ewsIdent")), c));
+            if (email != null && !string.Equals(email, session.Email, StringComparison.OrdinalIgnoreCase)) Reply(new { message = "Not this user's company files" }, 403);
+            else lock (Store.Sync) Reply(PageOf(Store.DossierList(session.Email, FilterValue(c, "search", "query", "name", "code", "ewsIdent")), c));
         }
         else if (s.Length == 4 && Is(s, "api", "v2", "documents") && !isId && m == "GET")
         {
@@ -450,7 +451,7 @@ public sealed class ApiServer : IDisposable
         byte[] image = null;
         lock (Store.Sync)
         {
-            var d = Store.Documents.FirstOrDefault(x => x.Owner == auth.Email && string.Equals(x.Guid, raw[1], StringComparison.OrdinalIgnoreCase) && x.Doc == raw[2]);
+            var d = Store.Documents.FirstOrDefault(x => x.Owner == auth.Dossier && string.Equals(x.Guid, raw[1], StringComparison.OrdinalIgnoreCase) && x.Doc == raw[2]);
             if (d != null && int.TryParse(raw[3], out var n) && d.Pages.Any(p => p.Number == n))
                 image = d.Images.TryGetValue(n, out var b) ? b : PageImage;
         }

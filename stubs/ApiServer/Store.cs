@@ -1,5 +1,5 @@
-// Data of the API server stand-in: users with their company files, account and settings, suppliers
-// and customers, purchase and sales documents, and sessions. It is seeded from seed.json (dates there
+// Data of the API server stand-in: users with their settings and company files, and per company
+// file its account, suppliers and customers, purchase and sales documents; and sessions. It is seeded from seed.json (dates there
 // are relative to today), kept in memory, and every answer of ApiServer is computed from it. Callers
 // lock Sync around every read or change.
 using System;
@@ -16,8 +16,8 @@ namespace Acquisition.ApiStandIn;
 public sealed class UserRecord
 {
     public string Email, Password, Qr, Guid;
-    /// <summary>As the service sends them: UserAccount, CashManagerAccount, AccountParameter.</summary>
-    public JsonObject Profile, Account, Parameter;
+    /// <summary>As the service sends them: UserAccount, AccountParameter.</summary>
+    public JsonObject Profile, Parameter;
     public List<DossierRecord> Dossiers = new List<DossierRecord>();
 }
 
@@ -34,6 +34,8 @@ public sealed class DossierRecord
     public DateTime? AccessDate { get; set; }
     public string Code { get; set; }
     [JsonIgnore] public string Owner { get; set; }
+    /// <summary>The company account (CashManagerAccount) of the file.</summary>
+    [JsonIgnore] public JsonObject Account { get; set; }
 }
 
 /// <summary>A supplier (Type 1) or a customer (Type 2).</summary>
@@ -64,6 +66,7 @@ public sealed class SupplierRecord
     public string City { get; set; }
     public string Address { get; set; }
     public string Regroupement { get; set; }
+    /// <summary>The code of the company file that holds it.</summary>
     [JsonIgnore] public string Owner { get; set; }
 }
 
@@ -139,6 +142,7 @@ public sealed class DocRecord
     public List<JsonObject> Coordinates { get; set; } = new List<JsonObject>();
     /// <summary>The category given at upload (not a field of the client's Document).</summary>
     public string Category { get; set; }
+    /// <summary>The code of the company file that holds it.</summary>
     [JsonIgnore] public string Owner { get; set; }
     /// <summary>"purchases", "sales" or "others".</summary>
     [JsonIgnore] public string Kind { get; set; }
@@ -201,8 +205,7 @@ public sealed class Store
             var user = new UserRecord
             {
                 Email = (string)u["email"], Password = (string)u["password"], Qr = (string)u["qr"], Guid = (string)u["guid"],
-                Profile = (JsonObject)u["profile"].DeepClone(), Account = (JsonObject)u["account"].DeepClone(),
-                Parameter = (JsonObject)u["parameter"].DeepClone()
+                Profile = (JsonObject)u["profile"].DeepClone(), Parameter = (JsonObject)u["parameter"].DeepClone()
             };
             foreach (JsonObject d in u["dossiers"].AsArray())
             {
@@ -211,7 +214,9 @@ public sealed class Store
                 {
                     Id = (int)d["id"], Code = (string)d["code"], Name = (string)d["name"], EwsIdent = (string)d["ewsIdent"],
                     Portail = (string)d["portail"], CreationDate = created, GdprAccept = created,
-                    AccessDate = today.AddDays(-(int)d["accessDaysAgo"]).AddHours(9), Owner = user.Email
+                    AccessDate = today.AddDays(-(int)d["accessDaysAgo"]).AddHours(9), Owner = user.Email,
+                    // The user's account is the first file's; each other file's is named after it.
+                    Account = user.Dossiers.Count == 0 ? (JsonObject)u["account"].DeepClone() : new JsonObject { ["id"] = (int)d["id"], ["name"] = (string)d["name"] }
                 });
             }
             store.Users.Add(user);
@@ -219,16 +224,16 @@ public sealed class Store
         foreach (JsonObject s in root["suppliers"].AsArray())
         {
             var rec = s.Deserialize<SupplierRecord>(Json);
-            rec.Owner = (string)s["owner"] ?? store.Users[0].Email;
-            rec.CmCompany_Id = CompanyId(store.User(rec.Owner));
+            rec.Owner = (string)s["dossier"] ?? store.Users[0].Dossiers[0].Code;
+            rec.CmCompany_Id = store.CompanyId(rec.Owner);
             store.Suppliers.Add(rec);
         }
-        // Compact form: kind, status, color, supplier (id), number, name, imported and invoiced
+        // Compact form: dossier (the first file when none), kind, status, color, supplier (id), number, name, imported and invoiced
         // (days ago), ttc, vat (rate %), due (days from today, the amount split evenly), pages.
         foreach (JsonObject j in root["documents"].AsArray())
         {
             int id = (int)j["id"], status = (int)j["status"], imported = (int)j["imported"];
-            var owner = (string)j["owner"] ?? store.Users[0].Email;
+            var owner = (string)j["dossier"] ?? store.Users[0].Dossiers[0].Code;
             var kind = (string)j["kind"] ?? "purchases";
             var at = today.AddDays(-imported).AddHours(8).AddMinutes(id * 7 % 600);
             if (at > Now) at = Now.AddSeconds(-id % 60);
@@ -236,7 +241,7 @@ public sealed class Store
             var d = new DocRecord
             {
                 Id = id, Owner = owner, Kind = kind, DocType = DocTypeOf(kind), DocStatus = status,
-                ColorCode = (string)j["color"] ?? "WN", Guid = store.User(owner).Guid, Doc = "d" + id,
+                ColorCode = (string)j["color"] ?? "WN", Guid = store.UserOf(owner).Guid, Doc = "d" + id,
                 Filename = "scan-" + id + ".pdf", OriginalName = "scan-" + id + ".pdf", ImportDate = at,
                 InvoiceNumber = (string)j["number"], Name = (string)j["name"], InvoiceType = (string)j["invoiceType"] ?? "F",
                 CurrencyCode = "EUR", Language = "fr", Nationality = "FR", Comments = (string)j["comments"],
@@ -267,7 +272,7 @@ public sealed class Store
         return store;
     }
 
-    static int CompanyId(UserRecord u) => (int?)u?.Profile?["companyId"] ?? 0;
+    int CompanyId(string dossier) => (int?)Dossier(dossier)?.Account["id"] ?? 0;
     public static int DocTypeOf(string kind) => kind == "sales" ? 2 : kind == "others" ? 3 : 1;
 
     public static void SetAmounts(DocRecord d, double ttc, double rate)
@@ -291,6 +296,7 @@ public sealed class Store
     #region Lookups and sessions
     public UserRecord User(string email) => Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
     public UserRecord UserByQr(string qr) => Users.FirstOrDefault(u => string.Equals(u.Qr, qr, StringComparison.OrdinalIgnoreCase));
+    public UserRecord UserOf(string dossier) => User(Dossier(dossier)?.Owner);
     public DossierRecord Dossier(string code) => Users.SelectMany(u => u.Dossiers).FirstOrDefault(d => string.Equals(d.Code, code, StringComparison.OrdinalIgnoreCase));
     public DocRecord Document(string owner, int id) => Documents.FirstOrDefault(d => d.Id == id && d.Owner == owner);
     public SupplierRecord Supplier(string owner, int id) => Suppliers.FirstOrDefault(s => s.Id == id && s.Owner == owner);
@@ -372,7 +378,7 @@ public sealed class Store
         (2, "Waiting", "#E8AA13"), (3, "To check", "#EBE563"), (4, "Validated", "#20B51C"), (5, "Transmitted", "#1C7FB5")
     };
 
-    /// <summary>All the user's documents (purchases, sales, others), one entry per status present:
+    /// <summary>All the file's documents (purchases, sales, others), one entry per status present:
     /// Key and Pk the status, Name its label, Value the count.</summary>
     public List<KeyValue> DocumentsByStatus(string owner)
     {
@@ -461,7 +467,7 @@ public sealed class Store
     }
 
     /// <summary>What recognition finds on an upload: status 3 "YN", a supplier (customer for sales)
-    /// of the user, a number, today's date, an amount with 20 % VAT due in 30 days.</summary>
+    /// of the file, a number, today's date, an amount with 20 % VAT due in 30 days.</summary>
     public void Recognize(DocRecord d)
     {
         var parties = SupplierList(d.Owner, d.Kind == "sales" ? SupplierRecord.CustomerType : SupplierRecord.SupplierType, null);
@@ -501,7 +507,7 @@ public sealed class Store
         if (id.HasValue && old == null) return null;
         var s = Merge(old ?? new SupplierRecord(), body, "id", "cmCompany_Id");
         s.Owner = owner;
-        s.CmCompany_Id = CompanyId(User(owner));
+        s.CmCompany_Id = CompanyId(owner);
         if (s.Type == 0) s.Type = SupplierRecord.SupplierType;
         if (old == null)
         {
@@ -520,7 +526,7 @@ public sealed class Store
     /// <summary>A new upload: status 0 "WN", imported now, one page holding the file.</summary>
     public DocRecord AddUpload(string owner, string kind, string filename, string category, byte[] file)
     {
-        var u = User(owner);
+        var u = UserOf(owner);
         var id = Documents.Count == 0 ? 1 : Documents.Max(d => d.Id) + 1;
         var d = new DocRecord
         {

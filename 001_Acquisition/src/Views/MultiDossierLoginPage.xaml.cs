@@ -69,6 +69,8 @@ namespace Acquisition.Views
 
                 try
                 {
+                    // The lists kept so far belong to the company file that was open before.
+                    App.ResetAll();
                     App.SetCurrentUserAccountToken(accessToken);
                 }
                 finally

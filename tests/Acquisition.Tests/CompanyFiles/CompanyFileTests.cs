@@ -32,6 +32,38 @@ namespace Acquisition.Tests.CompanyFiles
         }
 
         [Fact]
+        public void SwitchingFilesShowsEachFilesAccountAndDocuments()
+        {
+            fixture.SignedIn("Martin Bakery");
+            Settings.MultiDossier = true;
+            phone.Start();
+            Assert.Contains("[Entry] Name = Martin Bakery\n", Open("My account"));
+            Assert.Contains("FA-7507", Open("Purchases"));
+            Open("Company files");
+            phone.Run("tap Martin Catering");
+            phone.Run("open /Account/Login?returnUrl=mobileredirect%3Fp%3DMD-1002&username=demo%40acquisition.test&password=demo1234");
+            Assert.Contains("[Entry] Name = Martin Catering\n", Open("My account"));
+            Assert.DoesNotContain("832456789", phone.Run("show"));
+            var purchases = Open("Purchases");
+            Assert.Contains("LV-0412", purchases);
+            Assert.DoesNotContain("FA-", purchases);
+            Open("Company files");
+            phone.Run("tap Martin Bakery");
+            Assert.Contains("[Entry] SIREN = 832456789\n", Open("My account"));
+            purchases = Open("Purchases");
+            Assert.Contains("FA-7507", purchases);
+            Assert.DoesNotContain("LV-0412", purchases);
+        }
+
+        /// <summary>Opens a page from the menu; lists show all their documents.</summary>
+        string Open(string page)
+        {
+            phone.Run("menu");
+            var screen = phone.Run("tap " + page);
+            return page == "Purchases" ? phone.Run("pick All documents") : screen;
+        }
+
+        [Fact]
         public void DashboardShowsTheSeedSumsOfTheFile()
         {
             // The other user's two documents: a purchase of 99.00 invoiced 6 days ago, due in 20

@@ -22,7 +22,7 @@ namespace Acquisition.Tests.Documents
     public sealed class DocumentTests : PhoneTest
     {
         readonly List<int> mine = new List<int>();
-        const string Me = ServerFixture.Email;
+        const string Me = ServerFixture.DossierCode;
 
         public DocumentTests(ServerFixture fixture) : base(fixture)
         {

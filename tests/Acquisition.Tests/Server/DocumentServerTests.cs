@@ -19,7 +19,7 @@ namespace Acquisition.Tests.Server
 
         int Count(Func<DocRecord, bool> where)
         {
-            lock (fx.Store.Sync) return fx.Store.Documents.Count(d => d.Owner == ServerFixture.Email && d.Kind == "purchases" && where(d));
+            lock (fx.Store.Sync) return fx.Store.Documents.Count(d => d.Owner == ServerFixture.DossierCode && d.Kind == "purchases" && where(d));
         }
 
         async Task<Document> WaitForStatus(DocumentsManager m, int id, int status)

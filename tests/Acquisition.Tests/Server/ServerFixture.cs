@@ -25,6 +25,8 @@ namespace Acquisition.Tests.Server
     {
         public const string Email = "demo@acquisition.test", Password = "demo1234", Qr = "QR-7F3A-DEMO";
         public const string OtherEmail = "other@acquisition.test";
+        /// <summary>The main user's first company file, which holds the seed's documents.</summary>
+        public const string DossierCode = "MD-1001";
         public ApiServer Server { get; } = ApiServerHost.Start();
         public Store Store => Server.Store;
         public UiThread Ui { get; } = new UiThread();

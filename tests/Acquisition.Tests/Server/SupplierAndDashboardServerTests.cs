@@ -26,8 +26,8 @@ namespace Acquisition.Tests.Server
             int all, customers;
             lock (fx.Store.Sync)
             {
-                all = fx.Store.Suppliers.Count(s => s.Owner == ServerFixture.Email);
-                customers = fx.Store.Suppliers.Count(s => s.Owner == ServerFixture.Email && s.Type == SupplierRecord.CustomerType);
+                all = fx.Store.Suppliers.Count(s => s.Owner == ServerFixture.DossierCode);
+                customers = fx.Store.Suppliers.Count(s => s.Owner == ServerFixture.DossierCode && s.Type == SupplierRecord.CustomerType);
             }
             var m = new SuppliersManager();
             Assert.Equal(all, (await fx.Load(m, () => m.LoadAsync(true))).Total);
@@ -53,7 +53,7 @@ namespace Acquisition.Tests.Server
             created.City = "Bron";
             var updated = (await m.Save(created)).Data;
             Assert.Equal((created.Id, "Bron"), (updated.Id, updated.City));
-            lock (fx.Store.Sync) Assert.Equal("Bron", fx.Store.Supplier(ServerFixture.Email, created.Id).City);
+            lock (fx.Store.Sync) Assert.Equal("Bron", fx.Store.Supplier(ServerFixture.DossierCode, created.Id).City);
 
             Assert.True((await m.Delete(updated)).Data);
             Assert.Equal(HttpStatusCode.NotFound, ServerFixture.Status((await m.Delete(updated)).Ex));
@@ -79,7 +79,7 @@ namespace Acquisition.Tests.Server
             var sales = (await m.LoadSalesTurnoverSummary()).Data;
 
             List<DocRecord> docs;
-            lock (fx.Store.Sync) docs = fx.Store.Documents.Where(d => d.Owner == ServerFixture.Email).ToList();
+            lock (fx.Store.Sync) docs = fx.Store.Documents.Where(d => d.Owner == ServerFixture.DossierCode).ToList();
             AssertSums(docs.GroupBy(d => d.DocStatus).OrderBy(g => g.Key).ToDictionary(g => g.Key.ToString(), g => (double)g.Count()), byStatus);
             Assert.Equal(7, byStatus.Count); // every status, -1 to 5
 

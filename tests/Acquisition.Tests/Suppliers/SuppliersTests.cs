@@ -44,13 +44,13 @@ namespace Acquisition.Tests.Suppliers
 
         SupplierRecord Stored() { lock (fixture.Store.Sync) return fixture.Store.Suppliers.FirstOrDefault(s => s.Name == name); }
 
-        void Add(JsonObject supplier) { lock (fixture.Store.Sync) fixture.Store.SaveSupplier(ServerFixture.Email, null, supplier); }
+        void Add(JsonObject supplier) { lock (fixture.Store.Sync) fixture.Store.SaveSupplier(ServerFixture.DossierCode, null, supplier); }
 
         [Fact]
         public void ListShowsAPageLoadsMoreOnScrollAndRefreshes()
         {
             int all;
-            lock (fixture.Store.Sync) all = fixture.Store.SupplierList(ServerFixture.Email, 0, null).Count;
+            lock (fixture.Store.Sync) all = fixture.Store.SupplierList(ServerFixture.DossierCode, 0, null).Count;
             Assert.Equal(20, Rows(Open("Suppliers")));
             Assert.IsType<SuppliersPage>(phone.CurrentPage);
             Assert.Equal(all, Rows(phone.Run("more")));
@@ -138,7 +138,7 @@ namespace Acquisition.Tests.Suppliers
         {
             JsonObject account, saved;
             var fax = "+33 " + Environment.TickCount;
-            lock (fixture.Store.Sync) { account = fixture.Store.User(ServerFixture.Email).Account; saved = (JsonObject)account.DeepClone(); account["fax"] = fax; }
+            lock (fixture.Store.Sync) { account = fixture.Store.Dossier(ServerFixture.DossierCode).Account; saved = (JsonObject)account.DeepClone(); account["fax"] = fax; }
             try
             {
                 Assert.Contains("[Entry] Fax = " + fax, Open("My account"));
