@@ -1,7 +1,7 @@
 // Data of the API server stand-in: users with their settings and company files, and per company
-// file its account, suppliers and customers, purchase and sales documents; and sessions. It is seeded from seed.json (dates there
-// are relative to today), kept in memory, and every answer of ApiServer is computed from it. Callers
-// lock Sync around every read or change.
+// file its account, suppliers and customers, purchase and sales documents; and sessions. It is
+// seeded from seed.json (dates there are relative to today), kept in memory, and every answer of
+// ApiServer is computed from it. Callers lock Sync around every read or change.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -228,8 +228,9 @@ public sealed class Store
             rec.CmCompany_Id = store.CompanyId(rec.Owner);
             store.Suppliers.Add(rec);
         }
-        // Compact form: dossier (the first file when none), kind, status, color, supplier (id), number, name, imported and invoiced
-        // (days ago), ttc, vat (rate %), due (days from today, the amount split evenly), pages.
+        // Compact form: dossier (the first file when none), kind, status, color, supplier (id),
+        // number, name, imported and invoiced (days ago), ttc, vat (rate %), due (days from today,
+        // the amount split evenly), pages.
         foreach (JsonObject j in root["documents"].AsArray())
         {
             int id = (int)j["id"], status = (int)j["status"], imported = (int)j["imported"];
