@@ -77,8 +77,10 @@ namespace Acquisition
             set
             {
                 SetProperty(ref _currencyIndex, value);
-                // Also writes the chosen code back to the document; index 0 is the blank entry.
-                Item.CurrencyCode = Currencies[value];
+                // Also writes the chosen code back to the document; index 0 is the blank entry, and
+                // -1 (a code not in the list) leaves the document's code as it is.
+                if (value >= 0)
+                    Item.CurrencyCode = Currencies[value];
             }
         }
 
@@ -156,10 +158,10 @@ namespace Acquisition
                 {
                     UserDialogs.Instance.HideLoading();
                     Item = doc.Data;
-                    // The snapshot is taken before SetBindableValues, which writes CurrencyCode
+                    // The snapshot is taken after SetBindableValues, which writes CurrencyCode
                     // back into Item.
-                    PreparedLoadedData();
                     SetBindableValues();
+                    PreparedLoadedData();
                     SetImages();
                 }
                 else
@@ -220,8 +222,8 @@ namespace Acquisition
                 // The saved document returned by the server replaces the edited one and becomes
                 // the new unchanged snapshot.
                 Item = result.Data;
-                PreparedLoadedData();
                 SetBindableValues();
+                PreparedLoadedData();
                 
                 IsBusy = false;
                 UserDialogs.Instance.Toast(Resources.Resources.InvoicePageSaved);

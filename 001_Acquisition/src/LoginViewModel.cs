@@ -116,9 +116,9 @@ namespace Acquisition
         /// </summary>
         async Task RefreshTokenForUser()
         {
-            // Starts true so an exception from the refresh still leads to the main page in the
-            // finally block.
-            var isOk = true;
+            // Starts false so an exception from the refresh does not lead to the main page in the
+            // finally block; it logs out instead.
+            var isOk = false;
             try
             {
                 Acr.UserDialogs.UserDialogs.Instance.ShowLoading(Resources.Resources.LoginPageSignIn);
@@ -131,6 +131,10 @@ namespace Acquisition
                 // The return still runs the finally block, which hides the loading dialog and,
                 // only when isOk, navigates.
                 return;
+            }
+            catch (Exception)
+            {
+                App.LogOut();
             }
             finally
             {

@@ -136,7 +136,8 @@ namespace Acquisition
 
             var apiData = await AccountManager.Instance.LoadCashManagerAccount();
 
-            if (!apiData.HaveError)
+            // As when saving, the server's success flag must be true as well.
+            if (!apiData.HaveError && apiData.Data.success)
             {
                 UserDialogs.Instance.HideLoading();
 

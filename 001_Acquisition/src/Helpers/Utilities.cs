@@ -10,7 +10,7 @@ namespace Acquisition.Helpers
 
         public static string SizeSuffix(long value, int decimalPlaces = 1)
         {
-            if (value < 0) { return "-" + SizeSuffix(-value, 1); }
+            if (value < 0) { return "-" + SizeSuffix(-value, decimalPlaces); }
             if (value == 0) { return "0.0 " + Resources.Resources.BYTES; }
 
             // Magnitude in powers of 1024: 1536 gives mag 1 and "1.5 K" plus the BYTES text.

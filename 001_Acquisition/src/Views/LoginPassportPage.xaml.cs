@@ -41,10 +41,11 @@ namespace Acquisition.Views
         private async void WebViewOnNavigated(object sender, WebNavigatedEventArgs e)
         {
             // After logout finishes, go back to the portal root so a new sign-in starts. The
-            // handler is added again, so each later navigation can run it more than once.
+            // handler is removed before it is added again, so it stays subscribed once.
             if (e.Url.Contains("logout") && e.Result == WebNavigationResult.Success)
             {
                 WebViewIxrirenPassport.Source = ApplicationParameters.BaseCashManagerApiUrl;
+                WebViewIxrirenPassport.Navigated -= WebViewOnNavigated;
                 WebViewIxrirenPassport.Navigated += WebViewOnNavigated;
             }
 
@@ -161,9 +162,12 @@ namespace Acquisition.Views
                         urlWithHint += "?returnUrl=&login_hint=" + Uri.EscapeDataString(login_hint);
 
                         WebViewIxrirenPassport.Source = urlWithHint;
+                        WebViewIxrirenPassport.Navigated -= WebViewOnNavigated;
                         WebViewIxrirenPassport.Navigated += WebViewOnNavigated;
                         
+                        // Stays up until the page with the hint has loaded.
                         UserDialogs.Instance.ShowLoading(AppResources.InitialEmail, MaskType.Black);
+                        return;
                     }
                 }
             }
@@ -172,8 +176,8 @@ namespace Acquisition.Views
                 UserDialogs.Instance.ShowLoading(AppResources.InitialEmail, MaskType.Black);
             }
 
-            // This runs on every path, so the loading dialogs shown just above are hidden straight
-            // away.
+            // This runs on every other path, so the loading dialog shown just above is hidden
+            // straight away.
             UserDialogs.Instance.HideLoading();
         }
 

@@ -212,6 +212,19 @@ namespace Acquisition.Tests.Documents
         }
 
         [Fact]
+        public void ADocumentInACurrencyOutsideTheListOpensAndKeepsIt()
+        {
+            var d = Mine("t7-currency");
+            lock (fixture.Store.Sync) d.CurrencyCode = "XYZ";
+            Purchases("t7-currency");
+            var screen = Run($"tap OCR-{d.Id}");
+            Assert.DoesNotContain("[Error]", screen);
+            Assert.Contains($"[Entry] Number = OCR-{d.Id}", screen);
+            Assert.Contains("[Toast] " + R.InvoicePageSaved, Run("tap Save"));
+            Assert.Equal("XYZ", Stored(d.Id).CurrencyCode);
+        }
+
+        [Fact]
         public void ChangedFieldsAreSavedAndTheRowUpdated()
         {
             var d = Mine("t7-save");

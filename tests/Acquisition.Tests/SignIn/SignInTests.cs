@@ -1,7 +1,9 @@
 using System;
 using Acquisition.Tests.Host;
+using Acquisition.Tests.Rules;
 using Acquisition.Tests.Server;
 using Acquisition.Views;
+using Ixriren.Common.Singleton;
 using Xamarin.Forms;
 using Xunit;
 
@@ -32,9 +34,13 @@ namespace Acquisition.Tests.Sessions
             Settings.UserEmail = ServerFixture.Email;
             phone.Start();
             Assert.Contains("login_hint=demo%40acquisition.test", phone.Run("tap Sign in with the web passport"));
+            var switches = 0;
+            phone.App.PropertyChanged += (s, e) => switches += e.PropertyName == "MainPage" ? 1 : 0;
             var screen = phone.Run("open /Account/Login?username=demo%40acquisition.test&password=demo1234");
             Assert.IsType<MultiDossierListPage>(phone.CurrentPage);
             Assert.Contains("] Saint-Paul Pastry Shop", screen);
+            // The token is handled once, though the logout and the hint each reloaded the page.
+            Assert.Equal(1, switches);
         }
 
         [Fact]
@@ -68,6 +74,25 @@ namespace Acquisition.Tests.Sessions
             phone.Run("resume");
             Assert.IsType<LoginPage>(phone.CurrentPage);
             Assert.False(offUi);
+        }
+
+        [Fact]
+        public void ARefreshOnTheSignInScreenThatThrowsLogsOut()
+        {
+            phone.Start();
+            // The token answer holds no token.
+            using var empty = new CaptureServer { Body = "" };
+            fixture.SignedIn("Martin Bakery");
+            Settings.UserExpires = DateTime.UtcNow.AddDays(3).ToString("R");
+            ApplicationParameters.BaseCashManagerApiUrl = empty.BaseUrl;
+            try
+            {
+                Device.BeginInvokeOnMainThread(App.GoToLoginPage);
+                Assert.DoesNotContain("[Error]", phone.Run("show"));
+                Assert.IsType<LoginPage>(phone.CurrentPage);
+                Assert.False(Settings.IsLoggedIn);
+            }
+            finally { ApplicationParameters.BaseCashManagerApiUrl = phone.ServerUrl; }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Acquisition.ApiStandIn;
 using Acquisition.Modules.Suppliers;
 using Acquisition.PhoneHost;
 using Acquisition.Tests.Host;
+using Acquisition.Tests.Rules;
 using Acquisition.Tests.Server;
 using Acquisition.Views;
 using Ixriren.Common.Singleton;
@@ -159,6 +160,14 @@ namespace Acquisition.Tests.Suppliers
             {
                 Assert.Contains("[Alert] The account could not be saved.", phone.Run("tap Save"));
                 Assert.Contains("[Alert] The account could not be loaded.", Open("My account"));
+                using (var refusing = new CaptureServer { Body = "{\"success\":false,\"message\":\"refused\"}" })
+                {
+                    ApplicationParameters.BaseCashManagerApiUrl = refusing.BaseUrl;
+                    var screen = Open("My account");
+                    Assert.Contains("[Alert] The account could not be loaded.", screen);
+                    Assert.Contains("[Entry] Name = Martin Bakery", screen);
+                }
+                ApplicationParameters.BaseCashManagerApiUrl = phone.ServerUrl + "gone/";
                 Open("Suppliers");
                 Assert.Contains("[Toast] Loading failed", phone.Run("refresh"));
             }
