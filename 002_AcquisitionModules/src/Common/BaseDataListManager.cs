@@ -92,18 +92,21 @@ namespace Acquisition.Modules.Common
 
         /// <summary>
         /// Each OnLoaded triggers the next page until Data.Count equals Total; a Total of 0 stops
-        /// the chain. The handler stays subscribed after the loop ends.
+        /// the chain. The handler unsubscribes itself when the loop ends.
         /// </summary>
         public async Task LoadAllPagesAsync()
         {
-            EventHandler<DataListManagerEventArgs<T>> loadEvent = async (sender, e) =>
+            EventHandler<DataListManagerEventArgs<T>> loadEvent = null;
+            loadEvent = async (sender, e) =>
             {
                 if (this.Data.Count == e.Data.Total)
                 {
+                    OnLoaded -= loadEvent;
                     return;
                 }
 
                 if (e.Data.Total > 0) await LoadAsync();
+                else OnLoaded -= loadEvent;
             };
 
             OnLoaded += loadEvent;
@@ -149,13 +152,16 @@ namespace Acquisition.Modules.Common
             this.IsLoading = true;
 
             // The token only prevents a task that has not started; once LoadData runs, its result
-            // is still applied.
-            this._tokenSource = new CancellationTokenSource();
+            // is still applied, unless a newer load has started meanwhile.
+            var tokenSource = this._tokenSource = new CancellationTokenSource();
             await Task.Factory.StartNew(async () =>
             {
                 // The current DataList is passed as the pager, so the next page is derived from
                 // the last page received.
                 var result = await this.LoadData(this.DataList);
+                if (tokenSource != this._tokenSource)
+                    return;
+
                 if (!result.HaveError)
                 {
                     // Data is cleared only after a successful reload, so on error the previous
@@ -173,7 +179,7 @@ namespace Acquisition.Modules.Common
                     this.InvokeOnLoadingError(result.Ex, context);
                 }
 
-            }, this._tokenSource.Token);
+            }, this._tokenSource.Token).Unwrap();
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using FluentDateTime;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -89,8 +90,8 @@ namespace Acquisition.Modules.Documents
 		}
 
 		/// <summary>
-		/// Builds "import,start,end" in dd/MM/yyyy; for idx 2 in March 2024 it gives
-		/// "import,01/02/2024,29/02/2024". Other indexes leave only "import,".
+		/// Builds "import,start,end" in dd/MM/yyyy, with slashes whatever the culture; for idx 2 in
+		/// March 2024 it gives "import,01/02/2024,29/02/2024". Other indexes leave only "import,".
 		/// </summary>
 		private string GetDateImportFilter()
 		{
@@ -98,16 +99,16 @@ namespace Acquisition.Modules.Documents
 			switch(DateFilterIdx)
 			{
 				case 1:
-					filter += DateTime.Now.FirstDayOfMonth().ToString("dd/MM/yyyy") + "," + DateTime.Now.LastDayOfMonth().ToString("dd/MM/yyyy");
+					filter += DateTime.Now.FirstDayOfMonth().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "," + DateTime.Now.LastDayOfMonth().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 					break;
 				case 2:
-					filter += DateTime.Now.PreviousMonth().FirstDayOfMonth().ToString("dd/MM/yyyy") + "," + DateTime.Now.PreviousMonth().LastDayOfMonth().ToString("dd/MM/yyyy");
+					filter += DateTime.Now.PreviousMonth().FirstDayOfMonth().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "," + DateTime.Now.PreviousMonth().LastDayOfMonth().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 					break;
 				case 3:
-					filter += DateTime.Now.FirstDayOfYear().ToString("dd/MM/yyyy") + "," + DateTime.Now.LastDayOfYear().ToString("dd/MM/yyyy");
+					filter += DateTime.Now.FirstDayOfYear().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "," + DateTime.Now.LastDayOfYear().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 					break;
 				case 4:
-					filter += DateTime.Now.PreviousYear().FirstDayOfYear().ToString("dd/MM/yyyy") + "," + DateTime.Now.PreviousYear().LastDayOfYear().ToString("dd/MM/yyyy");
+					filter += DateTime.Now.PreviousYear().FirstDayOfYear().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "," + DateTime.Now.PreviousYear().LastDayOfYear().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 					break;
 			}
 			return filter;
@@ -177,14 +178,15 @@ namespace Acquisition.Modules.Documents
 			foreach (var doc in items)
 			{
 				var holder = await GetDocument(doc.Id);
-				// Only a status above 2 replaces the item; a document reaching exactly 2 stays in
-				// the list with its old status.
-				if (!holder.HaveError && holder.Data != null && holder.Data.DocStatus > 2)
+				// A status of 2 or above (no longer polled) replaces the item.
+				if (!holder.HaveError && holder.Data != null && holder.Data.DocStatus >= 2)
 				{
 					var newDoc = holder.Data;
 					// Replaced at the same index so list order and position-based views stay
-					// stable.
+					// stable; a document no longer in the list (reloaded meanwhile) is skipped.
 					int index = Data.IndexOf(doc);
+					if (index < 0)
+						continue;
 					Data.Remove(doc);
 					Data.Insert(index, newDoc);
 

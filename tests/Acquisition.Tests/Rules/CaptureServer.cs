@@ -17,6 +17,8 @@ namespace Acquisition.Tests.Rules
         public string BaseUrl { get; }
         public readonly ConcurrentQueue<string> Urls = new ConcurrentQueue<string>();
         public string Body { get; set; } = "{}";
+        /// <summary>When set, gives the body for each address instead of Body, and may hold the answer.</summary>
+        public Func<string, Task<string>> Answer { get; set; }
 
         public CaptureServer()
         {
@@ -36,12 +38,18 @@ namespace Acquisition.Tests.Rules
             {
                 HttpListenerContext context;
                 try { context = await _listener.GetContextAsync(); } catch { return; }
-                Urls.Enqueue(WebUtility.UrlDecode(context.Request.RawUrl));
-                var bytes = Encoding.UTF8.GetBytes(Body);
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                _ = Reply(context);
             }
+        }
+
+        async Task Reply(HttpListenerContext context)
+        {
+            var url = WebUtility.UrlDecode(context.Request.RawUrl);
+            Urls.Enqueue(url);
+            var bytes = Encoding.UTF8.GetBytes(Answer != null ? await Answer(url) : Body);
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
 
         public void Dispose()

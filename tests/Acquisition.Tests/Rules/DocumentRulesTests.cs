@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Acquisition.Modules.Common;
 using Acquisition.Modules.Documents;
+using Acquisition.Tests.Server;
 using Ixriren.Api.CashManager.Documents.Models;
 using Ixriren.Api.Common;
 using Ixriren.Api.Common.Models;
@@ -129,6 +132,11 @@ namespace Acquisition.Tests.Rules
         {
             using var server = new CaptureServer { Body = "{\"Data\":[]}" };
             ApplicationParameters.BaseCashManagerApiUrl = server.BaseUrl;
+            // A device whose dates read 01.02.2024 (the culture set here ends with the test): the
+            // filter keeps its slashes.
+            var dotted = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            dotted.DateTimeFormat.DateSeparator = ".";
+            CultureInfo.CurrentCulture = dotted;
             var now = DateTime.Now;
             var month = new DateTime(now.Year, now.Month, 1);
             var previous = month.AddMonths(-1);
@@ -159,7 +167,68 @@ namespace Acquisition.Tests.Rules
 
         static string Range(DateTime from, DateTime to)
         {
-            return "import," + from.ToString("dd/MM/yyyy") + "," + to.ToString("dd/MM/yyyy");
+            return "import," + from.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "," + to.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A list whose pages the test hands over, one LoadData call at a time.</summary>
+        class GatedList : BaseDataListManager<int>
+        {
+            public readonly BlockingCollection<TaskCompletionSource<ApiDataHolder<IDataList<int>>>> Calls = new BlockingCollection<TaskCompletionSource<ApiDataHolder<IDataList<int>>>>();
+
+            protected override Task<ApiDataHolder<IDataList<int>>> LoadData(IPagerInfo page)
+            {
+                var call = new TaskCompletionSource<ApiDataHolder<IDataList<int>>>();
+                Calls.Add(call);
+                return call.Task;
+            }
+        }
+
+        [Fact]
+        public async Task AReloadStartedMeanwhileWinsOverTheEarlierLoad()
+        {
+            using var ui = new UiThread();
+            var list = new GatedList();
+            Task first = null, second = null;
+            await ui.Run(() => { first = list.LoadAsync(true); return Task.CompletedTask; });
+            var earlier = list.Calls.Take();
+            await ui.Run(() => { second = list.LoadAsync(true); return Task.CompletedTask; });
+            var later = list.Calls.Take();
+
+            later.SetResult(new ApiDataHolder<IDataList<int>> { Data = new DataList<int> { Data = new List<int> { 2 }, Total = 1 } });
+            await second;
+            earlier.SetResult(new ApiDataHolder<IDataList<int>> { Data = new DataList<int> { Data = new List<int> { 1 }, Total = 1 } });
+            await first;
+            Assert.Equal(new[] { 2 }, list.Data);
+        }
+
+        [Fact]
+        public async Task PollingAnswerForADocumentNoLongerListedIsDropped()
+        {
+            const string Listed = "{\"Data\":[{\"id\":7,\"docStatus\":1}],\"Total\":1}";
+            var fetching = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var reloaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            using var server = new CaptureServer();
+            // The fetch of the polled document is answered only once the list has been reloaded.
+            server.Answer = async url =>
+            {
+                if (!url.StartsWith("/api/v2/documents/7")) return Listed;
+                fetching.TrySetResult(true);
+                await reloaded.Task;
+                return "{\"id\":7,\"docStatus\":3}";
+            };
+            ApplicationParameters.BaseCashManagerApiUrl = server.BaseUrl;
+            using var ui = new UiThread();
+            var list = new PurchasesDocumentManager();
+            var refreshed = new TaskCompletionSource<Document>(TaskCreationOptions.RunContinuationsAsynchronously);
+            list.OnDataRefreshed += (s, e) => refreshed.TrySetResult(e.Values.Single());
+
+            await ui.Run(() => list.LoadAsync(true));
+            await fetching.Task.WaitAsync(TimeSpan.FromSeconds(15));
+            await ui.Run(() => list.LoadAsync(true));
+            reloaded.SetResult(true);
+            // The next poll replaces the reloaded row.
+            Assert.Equal(3, (await refreshed.Task.WaitAsync(TimeSpan.FromSeconds(15))).DocStatus);
+            Assert.Equal(3, Assert.Single(list.Data).DocStatus);
         }
     }
 }

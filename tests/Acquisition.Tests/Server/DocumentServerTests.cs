@@ -48,7 +48,39 @@ namespace Acquisition.Tests.Server
             Assert.Equal(2, second.Page);
             Assert.Equal(Math.Min(first.Total, 40), m.Data.Count);
             Assert.Equal(m.Data.Count, m.Data.Select(d => d.Id).Distinct().Count());
+
+            // A load's task ends once its page is in Data.
+            var count = 0;
+            await fx.Ui.Run(async () => { await m.LoadAsync(true); count = m.Data.Count; });
+            Assert.Equal(20, count);
             await fx.Quiet(m);
+        }
+
+        [Fact]
+        public async Task PollingReplacesADocumentThatLeftRecognitionForWaiting()
+        {
+            fx.Use();
+            DocRecord d;
+            lock (fx.Store.Sync)
+            {
+                d = fx.Store.AddUpload(ServerFixture.DossierCode, "purchases", "t-poll.pdf", null, Photo);
+                d.Name = "t-poll"; d.DocStatus = 1;
+            }
+            var m = new PurchasesDocumentManager();
+            var refreshed = new TaskCompletionSource<Document>(TaskCreationOptions.RunContinuationsAsynchronously);
+            m.OnDataRefreshed += (s, e) => refreshed.TrySetResult(e.Values.Single());
+            await fx.Load(m, () => m.Search("t-poll"));
+            lock (fx.Store.Sync) d.DocStatus = 2;
+            try
+            {
+                Assert.Equal(2, (await refreshed.Task.WaitAsync(TimeSpan.FromSeconds(15))).DocStatus);
+                Assert.Equal(2, Assert.Single(m.Data).DocStatus);
+            }
+            finally
+            {
+                lock (fx.Store.Sync) fx.Store.Documents.Remove(d);
+                await fx.Quiet(m);
+            }
         }
 
         [Fact]
