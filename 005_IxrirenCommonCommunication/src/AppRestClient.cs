@@ -218,7 +218,7 @@ namespace Ixriren.Common.Communication
             // Only top-level properties become form fields, and names are sent without encoding. A
             // nested object is sent as its JSON text, URL-encoded. The cast fails if data
             // serializes to anything but a JSON object, such as an array or a primitive.
-            var query = string.Join("&", from jp in json.Children().Cast<JProperty>() select jp.Name + "=" + System.Net.WebUtility.UrlEncode(jp.Value.ToString()));
+            var query = string.Join("&", from jp in json.Children().Cast<JProperty>() select jp.Name + "=" + System.Net.WebUtility.UrlEncode(jp.Value.Type == JTokenType.Boolean ? jp.Value.ToString(Newtonsoft.Json.Formatting.None) : jp.Value.ToString()));
 
             using (System.IO.StreamWriter writer = new System.IO.StreamWriter(await request.GetRequestStreamAsync()))
             {
