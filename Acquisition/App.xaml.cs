@@ -42,7 +42,7 @@ namespace Acquisition
             CheckConnection();
         }
 
-        public static void SetMainPageAsync()
+        public static void SetMainPage()
         {
             if (!Settings.IsLoggedIn)
             {
@@ -75,7 +75,7 @@ namespace Acquisition
             // page is shown.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                SetMainPageAsync();
+                SetMainPage();
             }
             else
             {
@@ -166,7 +166,7 @@ namespace Acquisition
             Modules.MultiDossier.MultiDossierManager.Reset();
 
             // Picks the page again from the now cleared settings.
-            SetMainPageAsync();
+            SetMainPage();
         }
 
         public static async void ImportPhoto(string type = null)

@@ -272,11 +272,11 @@ namespace Acquisition
 
         public async void ConfirmSaveDiscardChanges()
         {
-            var refloaded = JsonConvert.SerializeObject(Item);
+            var current = JsonConvert.SerializeObject(Item);
 
             // Asks only when the page is not just opening the supplier picker, the document can be
             // changed, and its JSON differs from the last snapshot.
-            if (!IsLeavingForSelection && Item.IsModifiable && refloaded != _refLoadedData)
+            if (!IsLeavingForSelection && Item.IsModifiable && current != _refLoadedData)
             {
                 var confirm = await UserDialogs.Instance.ConfirmAsync(String.Format(Resources.Resources.ConfirmSaveOrDiscard, Item.Name), null, Resources.Resources.Yes, Resources.Resources.Cancel);
                 if (confirm)

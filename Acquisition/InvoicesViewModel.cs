@@ -242,12 +242,12 @@ namespace Acquisition
             if (SearchText == "")
                 SearchText = null;
             
-            var r = await DocMgr.Search(SearchText);
+            var reloaded = await DocMgr.Search(SearchText);
             // The search result both drives the busy indicator and decides whether the current
             // groups are cleared ahead of the results.
-            IsBusy = r;
+            IsBusy = reloaded;
 
-            if (r)
+            if (reloaded)
                 GroupedItems.Clear();
 
         }
@@ -286,9 +286,9 @@ namespace Acquisition
         {
             // Strips the time of day so all documents imported on the same date share one key,
             // e.g. 14:05 and 09:30 on one day end up in one group.
-            var ToGroup = data.ToLookup(doc => new DateTime(doc.ImportDate.Year, doc.ImportDate.Month, doc.ImportDate.Day));
+            var byDay = data.ToLookup(doc => new DateTime(doc.ImportDate.Year, doc.ImportDate.Month, doc.ImportDate.Day));
 
-            var keys = ToGroup.Select(g => g.Key).ToList();
+            var keys = byDay.Select(g => g.Key).ToList();
 
             foreach (var key in keys)
             {
@@ -297,9 +297,9 @@ namespace Acquisition
                 // An existing day group is extended when a later page holds more documents for
                 // that day; otherwise a new group is appended.
                 if (group != null)
-                    group.AddRange(ToGroup[key], System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
+                    group.AddRange(byDay[key], System.Collections.Specialized.NotifyCollectionChangedAction.Reset);
                 else
-                    GroupedItems.Add(new Grouping<DateTime, Document>(key, ToGroup[key]));   
+                    GroupedItems.Add(new Grouping<DateTime, Document>(key, byDay[key]));   
             }       
         }
 

@@ -54,9 +54,9 @@ namespace Acquisition
                     var name = Countries[value];
                     // Matches on the display name, so two keys sharing a name resolve to the first
                     // one.
-                    var parKey = FixedDataManager.Countries.FirstOrDefault(d => d.Value == name);
+                    var country = FixedDataManager.Countries.FirstOrDefault(d => d.Value == name);
 
-                    Item.Country = parKey.Key ?? "";
+                    Item.Country = country.Key ?? "";
                 }
             }
         }

@@ -189,7 +189,7 @@ namespace Ixriren.Common.Communication
         {
             // Null properties are left out of the body, so PUT or PATCH cannot clear a field by
             // sending null.
-            var jsonFile = Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None, new Newtonsoft.Json.JsonSerializerSettings
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None, new Newtonsoft.Json.JsonSerializerSettings
             {
 
                 NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
@@ -201,7 +201,7 @@ namespace Ixriren.Common.Communication
             // matches the charset in the content type.
             using (var writer = new System.IO.StreamWriter(await request.GetRequestStreamAsync()))
             {
-                writer.Write(jsonFile);
+                writer.Write(json);
                 writer.Flush();
             }
         }

@@ -70,7 +70,7 @@ namespace Acquisition.Modules.Documents
 		// Filter
 		private string getFilter()
 		{
-			string tmp = null;
+			string filter = null;
 			// Filters
 			List<object> filterList = new List<object>();
 			// Returns null when there is neither search text nor date filter, so the list is
@@ -84,9 +84,9 @@ namespace Acquisition.Modules.Documents
 					filterList.Add(new KeyValuePair<string, string>("docDate", GetDateImportFilter()));
 
 				if (filterList.Any())
-					tmp = "filter=" + JsonConvert.SerializeObject(filterList);
+					filter = "filter=" + JsonConvert.SerializeObject(filterList);
 			}
-			return tmp;
+			return filter;
 		}
 
 		/// <summary>

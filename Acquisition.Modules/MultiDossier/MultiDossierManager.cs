@@ -48,11 +48,11 @@ namespace Acquisition.Modules.MultiDossier
 			var holder = new ApiDataHolder<IDataList<MultiDossiers>>();
 			try
 			{
-				MDEmailUser object_mdemailuser = new MDEmailUser();
+				MDEmailUser emailUser = new MDEmailUser();
 				// The email is lowercased before sending; a null UserEmail throws here and ends up
 				// in the holder as an error.
-				object_mdemailuser.EmailUser = IxrirenApiParameters.UserEmail.ToLower();
-				var dataList = await api.FetchDataList(page, object_mdemailuser, GetCurrentFilter());
+				emailUser.EmailUser = IxrirenApiParameters.UserEmail.ToLower();
+				var dataList = await api.FetchDataList(page, emailUser, GetCurrentFilter());
 				holder.Data = dataList;
 			}
 			catch (Exception ex)

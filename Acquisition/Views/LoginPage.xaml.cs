@@ -26,7 +26,7 @@ namespace Acquisition.Views
             {
                 // The company file list asks for the signed-in email.
                 Settings.UserEmail = viewModel.UserName;
-                App.SetMainPageAsync();
+                App.SetMainPage();
             }
             else
                 UserDialogs.Instance.Alert(Acquisition.Resources.Resources.LoginPageError, Acquisition.Resources.Resources.LoginPageSignIn);

@@ -123,9 +123,9 @@ namespace Acquisition.Views
             if (url.Contains("#t="))
             {
                 var urlSplitted = url.Split('#');
-                char[] delemiters = { '=', '/' };
-                var tmp = urlSplitted[1].Split(delemiters);
-                return tmp[1];
+                char[] delimiters = { '=', '/' };
+                var parts = urlSplitted[1].Split(delimiters);
+                return parts[1];
             }
             else if (url.Contains("u="))
             {

@@ -14,7 +14,7 @@ namespace Acquisition.Views
         }
 
         [Obsolete]
-        async void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
+        async void AppTitle_Tapped(System.Object sender, System.EventArgs e)
         {
             var page = new InfoPopupPage();
             // The flyout is closed only after the popup push has completed.
@@ -22,7 +22,7 @@ namespace Acquisition.Views
             ((FlyoutPage)App.MasterDetailPage).IsPresented = false;
         }
 
-        void TapGestureRecognizer_Tapped_1(object sender, EventArgs e)
+        void Dossier_Tapped(object sender, EventArgs e)
         {
             // Without Settings.MultiDossier the tap does nothing. Otherwise the detail becomes a
             // fresh NavigationPage, which drops the previous detail navigation stack.

@@ -30,21 +30,21 @@ namespace Acquisition.Views
 				login_hint = Settings.UserEmail;
 			}
 
-			string mUrl = ApplicationParameters.BaseCashManagerApiUrl;
+			string url = ApplicationParameters.BaseCashManagerApiUrl;
 
             // A signed-out user sees the sign-in page through the logout address; a signed-in user
             // is sent straight to the chosen company's redirect.
             if (!Settings.IsLoggedIn)
             {
-                mUrl += "account/logout";
+                url += "account/logout";
                 WebViewIxrirenPassport.IsVisible = true;
             }
             else
             {
-                mUrl = mUrl + "mobileredirect?p=" + multiDossiers.Code;
+                url = url + "mobileredirect?p=" + multiDossiers.Code;
             }
 
-            WebViewIxrirenPassport.Source = mUrl;
+            WebViewIxrirenPassport.Source = url;
             WebViewIxrirenPassport.Navigated += WebViewOnNavigated;
 
             CompanyLoading.Text = Acquisition.Resources.Resources.MDLoading;
@@ -93,15 +93,15 @@ namespace Acquisition.Views
         {
             bool valid = true;
 
-            var ghu = await AccountManager.Instance.LoadCashManagerUserAccount();
+            var result = await AccountManager.Instance.LoadCashManagerUserAccount();
 
-            if (ghu.HaveError)
+            if (result.HaveError)
             {
                 valid = false;
             }
             else
             {
-                var zeUser = ghu.Data;
+                var zeUser = result.Data;
             }
 
             return valid;
@@ -113,8 +113,8 @@ namespace Acquisition.Views
             // '/' leaves the token at index 1.
             if (url.Contains("#t="))
             {
-                var fromIndex = url.Split('#');
-                var tokenPart = fromIndex[1];
+                var parts = url.Split('#');
+                var tokenPart = parts[1];
                 string[] vals = tokenPart.Split('=', '/');
                 return vals[1];
             }

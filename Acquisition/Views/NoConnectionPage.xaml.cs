@@ -31,7 +31,7 @@ namespace Acquisition.Views
             // Unknown keep the user on the offline page.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                App.SetMainPageAsync();
+                App.SetMainPage();
                 UserDialogs.Instance.HideLoading();
             }
             else

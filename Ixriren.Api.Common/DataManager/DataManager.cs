@@ -10,15 +10,15 @@ namespace Ixriren.Api.Common.DataManager
     /// </summary>
     public class DataManager<T>
     {
-        private T _orignal;
+        private T _original;
         public T Original 
         { 
-            get { return _orignal; } 
+            get { return _original; } 
             private set 
             { 
                 // A JSON round trip makes a deep copy, so Original shares no references with
                 // Updated; members JSON ignores are left at default.
-                _orignal = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value)); 
+                _original = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value)); 
             } 
         }
         public T Updated{get; private set;}
@@ -47,8 +47,8 @@ namespace Ixriren.Api.Common.DataManager
         {
             Dictionary<string, object> changes = new Dictionary<string, object>();
 
-            var oungetProps = o.GetType().GetRuntimeProperties();
-            foreach (PropertyInfo oprop in oungetProps)
+            var properties = o.GetType().GetRuntimeProperties();
+            foreach (PropertyInfo oprop in properties)
             {
                 var name = oprop.Name;
                 var valo = oprop.GetValue(o);
