@@ -91,7 +91,7 @@ namespace Acquisition
         [Obsolete]
         public static void GoToMainPage()
         {
-            // Assigned before MainPage; ShowImagePreview casts this property, so it only works
+            // Assigned before MainPage; ShowImagePreview uses this property, so it only works
             // after this method has run.
             MasterDetailPage = new MainPage();
             Current.MainPage = MasterDetailPage;
@@ -193,7 +193,7 @@ namespace Acquisition
         [Obsolete]
         public static void ShowImagePreview(MediaFile photo, string type = null)
         {
-            ((MasterDetailPage)MasterDetailPage).Detail = new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(photo, type)));
+            MasterDetailPage.Detail = new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(photo, type)));
         }
 
         protected override void OnSleep()

@@ -21,7 +21,7 @@ namespace Acquisition
 
         void GoHome()
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new HomePage());
             masterdetail.IsPresented = false;
         }

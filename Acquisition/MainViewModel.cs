@@ -31,7 +31,7 @@ namespace Acquisition
         void WillAppear()
         {
             // Rebuilding Detail on every appearance resets the flyout to the home page.
-            var mds = (FlyoutPage)App.MasterDetailPage;
+            var mds = App.MasterDetailPage;
 
             mds.Detail = new NavigationPage(new HomePage());
 

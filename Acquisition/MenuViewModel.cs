@@ -72,20 +72,20 @@ namespace Acquisition
             // The popup is pushed before the flyout closes, so the menu is dismissed only after
             // the popup appears.
             await PopupNavigation.Instance.PushAsync(InfoVC,true);
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.IsPresented = false;
         }
 
         void ShowHelp(object obj)
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new HelpPage());
             masterdetail.IsPresented = false;
         }
 
         void ImportPhoto(object obj)
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             // The menu closes before the capture or import starts so the picker or camera is not
             // shown behind it.
             masterdetail.IsPresented = false;
@@ -95,14 +95,14 @@ namespace Acquisition
 
         void StartCamera(object obj)
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.IsPresented = false;
 
             App.CapturePhoto();
         }
         void ShowDashboard(object obj)
         {
-            var mds = (FlyoutPage)App.MasterDetailPage;
+            var mds = App.MasterDetailPage;
 
             mds.Detail = new NavigationPage(new HomePage());
 
@@ -111,7 +111,7 @@ namespace Acquisition
 
         void ShowSuppliers(object obj)
         {
-            var mds = (FlyoutPage)App.MasterDetailPage;
+            var mds = App.MasterDetailPage;
             mds.Detail = new NavigationPage(new SuppliersPage());
             mds.IsPresented = false;
         }
@@ -121,7 +121,7 @@ namespace Acquisition
             // Does nothing when multi-dossier mode is off, even though the command is still bound.
             if (Settings.MultiDossier)
             {
-                var masterdetail = (FlyoutPage)App.MasterDetailPage;
+                var masterdetail = App.MasterDetailPage;
                 masterdetail.Detail = new NavigationPage(new MultiDossierListPage());
 
                 masterdetail.IsPresented = false;
@@ -134,7 +134,7 @@ namespace Acquisition
         /// </summary>
         public static void ShowPurchases()
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new InvoicesPage(Modules.Documents.PurchasesDocumentManager.Instance));
 
             masterdetail.IsPresented = false;
@@ -142,7 +142,7 @@ namespace Acquisition
 
         void ShowSettings(object obj)
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new SettingsPage());
 
             masterdetail.IsPresented = false;
@@ -150,14 +150,14 @@ namespace Acquisition
 
         void ShowMyAccount(object obj)
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new MyAccountPage());
             masterdetail.IsPresented = false;
         }
 
         public static void ShowSales()
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new InvoicesPage(Modules.Documents.SalesDocumentManager.Instance));
 
             masterdetail.IsPresented = false;
@@ -165,7 +165,7 @@ namespace Acquisition
 
         async void SignOut()
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             // The menu closes before the confirmation, so it stays closed even if the user
             // cancels.
             masterdetail.IsPresented = false;
@@ -183,7 +183,7 @@ namespace Acquisition
 
         public static void ShowUploads()
         {
-            var masterdetail = (FlyoutPage)App.MasterDetailPage;
+            var masterdetail = App.MasterDetailPage;
             masterdetail.Detail = new NavigationPage(new UploadsPage());
             masterdetail.IsPresented = false;
         }

@@ -175,7 +175,7 @@ namespace Ixriren.Common.Communication
                 else urlparams = "&" + urlparams;
                 url = url + urlparams;
             }
-            var request = (System.Net.HttpWebRequest)System.Net.WebRequest.CreateHttp(url);
+            var request = System.Net.WebRequest.CreateHttp(url);
             request.Method = method;
             request.ContentType = contentType;
             AddAuthorizationToken(request);
@@ -233,7 +233,7 @@ namespace Ixriren.Common.Communication
         /// <param name="request">Request to read the response from.</param>
         async System.Threading.Tasks.Task<T> ReadResponseData<T>(System.Net.HttpWebRequest request)
         {
-            using (var stream = ((System.Net.HttpWebResponse)await request.GetResponseAsync()).GetResponseStream())
+            using (var stream = (await request.GetResponseAsync()).GetResponseStream())
             {
                 // The body is read with the default UTF-8 reader whatever the response charset is.
                 // An empty body deserializes to default(T), so a caller can get null without any

@@ -19,7 +19,7 @@ namespace Acquisition.Views
             var page = new InfoPopupPage();
             // The flyout is closed only after the popup push has completed.
             await PopupNavigation.Instance.PushAsync(page);
-            ((FlyoutPage)App.MasterDetailPage).IsPresented = false;
+            App.MasterDetailPage.IsPresented = false;
         }
 
         void Dossier_Tapped(object sender, EventArgs e)
@@ -28,8 +28,8 @@ namespace Acquisition.Views
             // fresh NavigationPage, which drops the previous detail navigation stack.
             if (Settings.MultiDossier)
             {
-                ((FlyoutPage)App.MasterDetailPage).Detail = new NavigationPage(new MultiDossierListPage());
-                ((FlyoutPage)App.MasterDetailPage).IsPresented = false;
+                App.MasterDetailPage.Detail = new NavigationPage(new MultiDossierListPage());
+                App.MasterDetailPage.IsPresented = false;
             }
         }
     }
