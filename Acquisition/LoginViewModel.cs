@@ -80,10 +80,9 @@ namespace Acquisition
             if (await CheckAndRequestPermissionAsync(new Permissions.Camera()) != PermissionStatus.Granted)
                 return;
 
-            const ZXing.BarcodeFormat BARCODEFORMAT = ZXing.BarcodeFormat.QR_CODE;
             MobileBarcodeScanningOptions options = new MobileBarcodeScanningOptions
             {
-                PossibleFormats = new List<ZXing.BarcodeFormat>() { BARCODEFORMAT }
+                PossibleFormats = new List<ZXing.BarcodeFormat>() { ZXing.BarcodeFormat.QR_CODE }
             };
 
             var scanPage = new ZXingScannerPage(options) {Title = Resources.Resources.LoginPageQrScan };
@@ -94,7 +93,6 @@ namespace Acquisition
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var format = result?.BarcodeFormat.ToString() ?? string.Empty;
                     var text = result?.Text ?? string.Empty;
 
                     // Pop the scanner first so that on success the main page is not shown on top

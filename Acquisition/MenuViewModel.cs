@@ -68,10 +68,9 @@ namespace Acquisition
 
         async void ShowInfo(object obj)
         {
-            var InfoVC = new InfoPopupPage();
             // The popup is pushed before the flyout closes, so the menu is dismissed only after
             // the popup appears.
-            await PopupNavigation.Instance.PushAsync(InfoVC,true);
+            await PopupNavigation.Instance.PushAsync(new InfoPopupPage(),true);
             var masterdetail = App.MasterDetailPage;
             masterdetail.IsPresented = false;
         }

@@ -245,8 +245,6 @@ namespace Ixriren.Common.Communication
 
         public async System.Threading.Tasks.Task<T> Upload<T>(string baseUrl, string resource, string name, string filename, byte[] paramFileBytes, string category, string type = "PATCH")
         {
-            var freq = baseUrl + resource;
-
             System.Net.Http.HttpContent bytesContent = new System.Net.Http.ByteArrayContent(paramFileBytes);
 
             // A new client and native handler are created and disposed on every upload. Unlike the
@@ -262,7 +260,7 @@ namespace Ixriren.Common.Communication
 
                 // The type parameter becomes the HTTP verb as given, PATCH by default. Any string
                 // HttpMethod accepts is allowed.
-                var request = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(type), freq) { Content = formData };
+                var request = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(type), baseUrl + resource) { Content = formData };
                 AddAuthorizationToken(request);
 
                 var response = await client.SendAsync(request);

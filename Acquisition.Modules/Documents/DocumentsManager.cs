@@ -254,8 +254,7 @@ namespace Acquisition.Modules.Documents
 			var holder = new ApiDataHolder<bool>();
 			try
 			{
-				var tmp = await api.Delete(document.Id);
-				holder.Data = tmp;
+				holder.Data = await api.Delete(document.Id);
 			}
 			catch (Exception ex)
 			{
@@ -274,8 +273,7 @@ namespace Acquisition.Modules.Documents
 				// Transmission takes a list of ids; a single document is sent as a one-element
 				// list.
 				var ids = new List<int> { document.Id };
-				var tmp = await api.PostTransmit(ids);
-				holder.Data = tmp;
+				holder.Data = await api.PostTransmit(ids);
 			}
 			catch (Exception ex)
 			{

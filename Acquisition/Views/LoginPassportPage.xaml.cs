@@ -102,7 +102,6 @@ namespace Acquisition.Views
             if (!accountData.HaveError)
             {
                 UserDialogs.Instance.HideLoading();
-                var accounts = accountData.Data;
             }
             else
             {

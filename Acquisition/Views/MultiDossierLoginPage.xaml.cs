@@ -99,10 +99,6 @@ namespace Acquisition.Views
             {
                 valid = false;
             }
-            else
-            {
-                var zeUser = result.Data;
-            }
 
             return valid;
         }

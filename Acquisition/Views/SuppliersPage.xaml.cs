@@ -83,11 +83,6 @@ namespace Acquisition.Views
             // Pairs with AddHandlers in OnAppearing.
             viewModel.RemoveHandlers();
         }
-        void OnTapGestureRecognizerTapped(object sender, EventArgs args)
-        {
-            var image = (Image)sender;
-
-        }
 
 
 
