@@ -10,6 +10,7 @@ using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Acquisition.Helpers;
+using Ixriren.Api.CashManager.Documents.WebServices;
 
 namespace Acquisition
 {
@@ -104,7 +105,7 @@ namespace Acquisition
             {
                 // open the invoice page; its list loads only when empty, so the held data is
                 // dropped to show the new document
-                if (e.Type == "purchases")
+                if (e.Type == DocumentApi.TypePurchases)
                 {
                     PurchasesDocumentManager.Instance.Data.Clear();
                     MenuViewModel.ShowPurchases();

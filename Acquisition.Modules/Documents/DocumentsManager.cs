@@ -22,7 +22,7 @@ namespace Acquisition.Modules.Documents
 	{
 		private Timer RefreshTimer;
 
-		protected string docType = "purchases";
+		protected string docType = DocumentApi.TypePurchases;
 
 		public DocumentsManager() 
 		{
@@ -303,7 +303,7 @@ namespace Acquisition.Modules.Documents
 			_instance = null;
 		}
 
-		public PurchasesDocumentManager() : base() { docType = "purchases"; }
+		public PurchasesDocumentManager() : base() { docType = DocumentApi.TypePurchases; }
 	}
 
 	public class SalesDocumentManager : DocumentsManager
@@ -319,7 +319,7 @@ namespace Acquisition.Modules.Documents
 			}
 		}
 
-		public SalesDocumentManager() : base() { docType = "sales"; }
+		public SalesDocumentManager() : base() { docType = DocumentApi.TypeSales; }
 
 		public static void Reset()
 		{
