@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Acquisition.Tests.CompanyFiles
 {
-    /// <summary>Issue 6: company files, dashboard, menu, help and the info popup, on the phone host.</summary>
+    /// <summary>Company files, dashboard, menu, help and the info popup, on the phone host.</summary>
     [Collection("server")]
     public sealed class CompanyFileTests : PhoneTest
     {

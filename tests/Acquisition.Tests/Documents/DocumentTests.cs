@@ -17,7 +17,7 @@ using R = Acquisition.Resources.Resources;
 
 namespace Acquisition.Tests.Documents
 {
-    /// <summary>Issue 7: the document lists and the document page on the phone host.</summary>
+    /// <summary>The document lists and the document page on the phone host.</summary>
     [Collection("server")]
     public sealed class DocumentTests : PhoneTest
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Acquisition.Tests.Host
 {
-    /// <summary>Issue 4: the app starts on the phone host to the right first screen for each state.</summary>
+    /// <summary>The app starts on the phone host to the right first screen for each state.</summary>
     [Collection("server")]
     public sealed class FirstScreenTests : PhoneTest
     {

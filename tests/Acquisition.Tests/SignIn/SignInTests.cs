@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Acquisition.Tests.Sessions
 {
-    /// <summary>Issue 5: the ways into and out of a session, on the phone host. The offline page is
+    /// <summary>The ways into and out of a session, on the phone host. The offline page is
     /// FirstScreenTests'.</summary>
     [Collection("server")]
     public sealed class SignInTests : PhoneTest

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Acquisition.Tests.Suppliers
 {
-    /// <summary>Issue 8: suppliers and the company account, driven on the phone host.</summary>
+    /// <summary>Suppliers and the company account, driven on the phone host.</summary>
     [Collection("server")]
     public sealed class SuppliersTests : PhoneTest
     {

@@ -22,7 +22,7 @@ using Xunit;
 
 namespace Acquisition.Tests.Uploads
 {
-    /// <summary>Issue 9: photos taken or imported, previewed, uploaded, restarted and cleared.</summary>
+    /// <summary>Photos taken or imported, previewed, uploaded, restarted and cleared.</summary>
     [Collection("server")]
     public sealed class UploadsTests : PhoneTest
     {
